@@ -1,0 +1,7 @@
+public interface IRespawnable
+{
+    /// <summary>
+    /// Single argument-free hook that implementers supply for respawning.
+    /// </summary>
+    void IRespawnHandler();
+}

@@ -1,0 +1,7 @@
+public interface IRoomEnterHandler
+{
+    /// <summary>
+    /// Receives the entered room's LevelType, so handlers can tell Standard from Shop.
+    /// </summary>
+    void IRoomEnterHandler(LevelType levelType);
+}

@@ -1,0 +1,12 @@
+public enum NodeType
+{
+    /// <summary>
+    /// None is zero here, so unset nodes default to None rather than to -1.
+    /// </summary>
+    None,
+    Floor,
+    SmallRaised,
+    MedRaised,
+    LargeRaised,
+    Column
+}
