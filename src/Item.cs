@@ -47,7 +47,7 @@ public class Item : GameAssets, IPoolable
         if (other.gameObject.CompareTag("Player"))
         {
             if (itemData.type == ItemType.Key)
-                _arrowPointer.SetTarget(_levelGenerator.DoorForPlayerToGetTo());
+                _arrowPointer.SetTarget(_levelGenerator.DoorForPlayerToGetTo(), false);
 
             GivePlayerItem();
         }

@@ -90,7 +90,7 @@ public class LoadingHallway : GameAssets, IPoolable, IRoomEnterHandler
             _playerStats.SetTimerPause(true);
             _playerStats.ResetCombo();
             _upgradeManager.DeactivateAllPowers();
-            _arrowPointer.SetTarget(null);
+            _arrowPointer.SetTarget(null, false);
             CloseInDoor();
             // Gameplay is reported stopped before the break; CommercialBreakComplete reports it
             // started again.

@@ -272,13 +272,13 @@ public class PlayerStats : GameAssets, IRespawnable
     {
         // Score is scaled only at the moment it is added, so toggling the multiplier power later
         // does not change points already earned.
-        int multiplier = _upgradeManager.powers[(int)UpgradeType.Multiplier].active ? _gameManager.gameSettings.multiplierAmount : 1;
+        int multiplier = _upgradeManager.powers[(int)PowerType.Multiplier].active ? _gameManager.gameSettings.multiplierAmount : 1;
         statData.score += amount * multiplier;
     }
 
     public void SetScoreTextColor()
     {
-        Color newColor = _upgradeManager.powers[(int)UpgradeType.Multiplier].active ? Color.cyan : currentTextColor;
+        Color newColor = _upgradeManager.powers[(int)PowerType.Multiplier].active ? Color.cyan : currentTextColor;
         if (statUI.scoreText.color != newColor) statUI.scoreText.color = newColor;
     }
 

@@ -84,6 +84,14 @@ namespace UnityEngine
             pending.Clear();
         }
 
+        // As in Unity, an animator that leaves the active hierarchy starts again from its default state.
+        internal override void EngineDeactivated()
+        {
+            playing = null;
+            playTime = 0f;
+            pending.Clear();
+        }
+
         internal override void EngineFrame()
         {
             if (playing == null)

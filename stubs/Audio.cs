@@ -24,13 +24,14 @@ namespace UnityEngine
         public bool loop;
         public float volume = 1f;
         public float pitch = 1f;
+        public int priority = 128;
         public bool mute;
         public AudioMixerGroup outputAudioMixerGroup;
 
         [NonSerialized] private bool playing;
         [NonSerialized] private float playTime;
 
-        public bool isPlaying => playing && isActiveAndEnabled;
+        public bool isPlaying => playing && enabled;
 
         public void Play()
         {
@@ -44,6 +45,8 @@ namespace UnityEngine
             playing = false;
             playTime = 0f;
         }
+
+        internal override void EngineDeactivated() => Stop();
 
         // Sound is not slowed by Time.timeScale, so it plays on unscaled time.
         internal override void EngineFrame()

@@ -32,6 +32,7 @@ namespace UnityEngine
             objects.Clear();
             pendingDestroy.Clear();
             Errors.Clear();
+            Rewired.ReInput.players.Reset();
             Time.timeScale = 1f;
             Time.time = Time.unscaledTime = 0f;
             Time.frameCount = 0;
@@ -411,7 +412,7 @@ namespace UnityEngine
 
         static bool SerialisableElement(Type t) =>
             t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)
-            || (!t.IsInterface && !t.IsAbstract && !typeof(Delegate).IsAssignableFrom(t) && t.IsSerializable && !t.IsGenericType);
+            || (!t.IsInterface && !t.IsAbstract && !typeof(Delegate).IsAssignableFrom(t) && t.IsSerializable && (!t.IsGenericType || t.Assembly == StubAssembly));
 
         static object Copy(object value, Dictionary<object, object> map)
         {

@@ -3,7 +3,6 @@
 // the elements keep their text, colour, sprite and fill, and the controls call their listeners.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine.Events;
 
 namespace UnityEngine
@@ -28,7 +27,6 @@ namespace UnityEngine.Events
         private class Listener
         {
             public Object target;
-            public MethodInfo method;
             public UnityAction<T0> call;
         }
 
@@ -36,7 +34,7 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction<T0> call)
         {
-            listeners.Add(new Listener { target = call.Target as Object, method = call.Method, call = call });
+            listeners.Add(new Listener { target = call.Target as Object, call = call });
         }
 
         public void RemoveListener(UnityAction<T0> call)
@@ -50,7 +48,7 @@ namespace UnityEngine.Events
             {
                 UnityAction<T0> call = l.call;
                 if (!ReferenceEquals(l.target, null) && !ReferenceEquals(l.target, call.Target))
-                    call = (UnityAction<T0>)Delegate.CreateDelegate(typeof(UnityAction<T0>), l.target, l.method);
+                    call = (UnityAction<T0>)Delegate.CreateDelegate(typeof(UnityAction<T0>), l.target, call.Method);
                 call(arg0);
             }
         }
