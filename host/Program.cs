@@ -123,9 +123,7 @@ public static class Program
         {
             GameObject go = obj is GameObject g ? g : ((Component)obj).gameObject;
             if (!go.activeInHierarchy || obj is Behaviour b && !b.enabled) continue;
-            object value = obj.GetType().GetProperty("text")?.GetValue(obj)
-                ?? obj.GetType().GetProperty("fillAmount")?.GetValue(obj)
-                ?? obj.GetType().GetProperty("value")?.GetValue(obj);
+            object value = Read(obj, "text") ?? Read(obj, "fillAmount") ?? Read(obj, "value");
             output.WriteLine(value == null ? "[" + name + "]" : name + ": " + Format(value));
         }
         if (PlayerMovement.Instance != null)
@@ -135,6 +133,9 @@ public static class Program
                 + " pitch " + Camera.main.transform.localEulerAngles.x.ToString("F0", CultureInfo.InvariantCulture));
         }
     }
+
+    static object Read(object obj, string member) =>
+        obj.GetType().GetProperty(member)?.GetValue(obj) ?? obj.GetType().GetField(member)?.GetValue(obj);
 
     static string Format(object value) => value is float f ? f.ToString("0.##", CultureInfo.InvariantCulture) : value.ToString();
 }

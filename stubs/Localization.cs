@@ -68,7 +68,7 @@ namespace UnityEngine.Localization.Components
 
         /// <summary>
         /// Setting a string shows it in the Text on this GameObject, and again whenever it is
-        /// refreshed. Null leaves the text as it is.
+        /// refreshed. Null clears the text.
         /// </summary>
         public LocalizedString StringReference
         {
@@ -78,6 +78,7 @@ namespace UnityEngine.Localization.Components
                 if (m_StringReference != null) m_StringReference.StringChanged -= UpdateString;
                 m_StringReference = value;
                 if (value != null) value.StringChanged += UpdateString;
+                else UpdateString("");
             }
         }
 
