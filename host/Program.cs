@@ -126,6 +126,7 @@ public static class Program
             object value = Read(obj, "text") ?? Read(obj, "fillAmount") ?? Read(obj, "value");
             output.WriteLine(value == null ? "[" + name + "]" : name + ": " + Format(value));
         }
+        output.WriteLine("buttons: " + string.Join(" ", Scene.Buttons.Where(b => b.Value.obj.activeInHierarchy).Select(b => b.Key)));
         if (PlayerMovement.Instance != null)
         {
             Transform player = PlayerMovement.Instance.transform;
