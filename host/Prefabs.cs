@@ -5,8 +5,9 @@
 // Plays the part of the game's prefabs and data assets: a prefab for every pooled type (in enum
 // order), the ScriptableObject data they use, the pool parents under the PoolManager, and the
 // manager fields that hold prefabs or data (drop tables, cash and rarity weights, upgrade caps,
-// upgrade caps, power durations, store types, box formations, the sound prefab, GameTypeData). Art is blank: placeholder materials, particles
-// and sprites. Prefab roots are inactive, as a pooled object is until the game takes it out.
+// power durations, store types, box formations, the sound prefab, GameTypeData). Art is blank:
+// placeholder materials, particles and sprites. Prefab roots are inactive, as a pooled object is
+// until the game takes it out (the sound prefab stays active: its source must play at once).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -264,7 +265,7 @@ public static class Prefabs
         root.AddComponent<TemporaryBullet>().Set("_bulletType", BulletType.EnemyBomb).Set("_maxLifeTime", 4f);
 
         GameObject child = Child(root, "Bomb");
-        SphereCol(child, 0.4f, true);
+        SphereCol(child, 0.25f, true);
         Animator anim = Anim(child, "Idle");
         anim.AddClip("Explode", "ActivateBomb", 0.2f, Event(0f, "ExplodeBomb"));
         anim.AddClip("Exploded", "DeactivateBomb", 0.5f);
@@ -565,10 +566,11 @@ public static class Prefabs
     {
         GameObject root = Root("SpinningBlade");
         root.tag = "SpinningBlade";
+        // The pivot is at the bottom, so it stands on the floor it is placed on.
         var cc = root.AddComponent<CharacterController>();
-        cc.radius = 1.5f;
-        cc.height = 1f;
-        cc.center = new Vector3(0f, 0.5f, 0f);
+        cc.radius = 1f;
+        cc.height = 2f;
+        cc.center = new Vector3(0f, 1f, 0f);
         Animator anim = Anim(root, "Spin");
         SpinningBlade blade = root.AddComponent<SpinningBlade>();
         blade.characterController = cc;
@@ -724,7 +726,8 @@ public static class Prefabs
 
     // An enemy: root with the CharacterController, Enemy and ImpactReceiver; the "Model" child holds
     // the animator (damage, death with its event, and a looping idle that fires the projectile
-    // event) and the body, eyes and face renderers; emitters in front, below and above.
+    // event) and the body, eyes and face renderers; emitters in front, below and above. The pivot
+    // is at the bottom, so growing scales the body up from the floor, not into it.
     static GameObject EnemyPrefab(EnemyType type)
     {
         EnemyTypeData data = EnemyData(type);
@@ -734,10 +737,11 @@ public static class Prefabs
         var cc = root.AddComponent<CharacterController>();
         cc.radius = 0.75f;
         cc.height = 1.5f;
+        cc.center = new Vector3(0f, 0.75f, 0f);
         Enemy enemy = root.AddComponent<Enemy>();
         root.AddComponent<ImpactReceiver>().characterController = cc;
 
-        GameObject model = Child(root, "Model");
+        GameObject model = Child(root, "Model", new Vector3(0f, 0.75f, 0f));
         Animator anim = Anim(model, "Idle");
         // Death is listed first so it wins over the damage trigger set by the same hit.
         anim.AddClip("Death", "Death", 1f, Event(1f, "Death"));
@@ -752,9 +756,9 @@ public static class Prefabs
             Mesh(Child(model, "Face"), Color.black)
         };
 
-        GameObject emitter = Child(root, "BulletEmitter", new Vector3(0f, 0f, 1.5f));
-        GameObject bombLow = Child(root, "BombEmitter", new Vector3(0f, -1.6f, 0f));
-        GameObject bombHigh = Child(root, "BombEmitterUpsideDown", new Vector3(0f, 1.6f, 0f));
+        GameObject emitter = Child(root, "BulletEmitter", new Vector3(0f, 0.75f, 1.5f));
+        GameObject bombLow = Child(root, "BombEmitter", new Vector3(0f, -0.3f, 0f));
+        GameObject bombHigh = Child(root, "BombEmitterUpsideDown", new Vector3(0f, 1.8f, 0f));
 
         enemy.enemyTypeData = data;
         enemy.enemySettings = new Enemy.EnemySettings

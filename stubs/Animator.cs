@@ -1,7 +1,8 @@
 // Stand-in for Unity's UnityEngine.Animator (not the engine): a plain state player. It keeps its
 // parameters; each clip the scene adds (AddClip) is entered from the default state when its trigger
 // is set or its bool turns true, plays for its length over the "Speed" float, sends its animation
-// events by name to its GameObject, then returns to the default state.
+// events by name to its GameObject, then returns to the default state, whose own clip, if it has
+// one, loops.
 using System;
 using System.Collections.Generic;
 
@@ -94,11 +95,11 @@ namespace UnityEngine
 
         internal override void EngineFrame()
         {
-            if (playing == null)
+            if (playing == null || playing.state == defaultState)
             {
                 foreach (Clip clip in clips)
                 {
-                    if (pending.Contains(clip.parameter))
+                    if (clip.state != defaultState && pending.Contains(clip.parameter))
                     {
                         pending.Remove(clip.parameter);
                         playing = clip;
@@ -106,6 +107,8 @@ namespace UnityEngine
                         break;
                     }
                 }
+                // A clip of the default state itself loops while nothing else plays.
+                if (playing == null) { playing = clips.Find(c => c.state == defaultState); playTime = 0f; }
                 if (playing == null) return;
             }
 
