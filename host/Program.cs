@@ -130,8 +130,9 @@ public static class Program
         if (PlayerMovement.Instance != null)
         {
             Transform player = PlayerMovement.Instance.transform;
-            output.WriteLine("player: " + player.position + " facing " + player.eulerAngles.y.ToString("F0", CultureInfo.InvariantCulture)
-                + " pitch " + Camera.main.transform.localEulerAngles.x.ToString("F0", CultureInfo.InvariantCulture));
+            float pitch = Camera.main.transform.localEulerAngles.x;
+            output.WriteLine("player: " + player.position + " facing " + Format(Mathf.Round(player.eulerAngles.y) + 0f)
+                + " pitch " + Format(Mathf.Round(pitch > 180f ? pitch - 360f : pitch) + 0f));
         }
     }
 
