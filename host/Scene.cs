@@ -368,7 +368,8 @@ public static class Scene
         animator.AddClip("GunBurst", "Burst", 0.35f, Event(0f, "Shoot"), Event(0.15f, "ShootGhost"));
         gunObj.AddComponent<PistolShot>();
         GameObject model = Obj("GunModel", gunObj.transform);
-        // Odd counts fire from the centre out, even counts either side of it.
+        // Odd counts fire from the centre out, even counts either side of it; side by side, so a
+        // spread's bullets (0.5 across) do not start inside one another.
         gun.Set("oddEmitters", Emitters(gunObj.transform, "OddEmitter", 0f, -10f, 10f, -20f, 20f))
             .Set("evenEmitters", Emitters(gunObj.transform, "EvenEmitter", -5f, 5f, -15f, 15f, -25f, 25f))
             .Set("bulletForce", 3000f).Set("bulletLifeTime", 2f).Set("bobTransform", model.transform);
@@ -426,7 +427,7 @@ public static class Scene
         for (int i = 0; i < angles.Length; i++)
         {
             emitters[i] = Obj(name + i, parent).transform;
-            emitters[i].localPosition = new Vector3(0, 0, 0.5f);
+            emitters[i].localPosition = new Vector3(angles[i] * 0.06f, 0, 0.5f);
             emitters[i].localEulerAngles = new Vector3(0, angles[i], 0);
         }
         return emitters;

@@ -247,7 +247,8 @@ namespace UnityEngine
         }
 
         /// <summary>How far the box (lo, hi) may go along one axis (d, signed) before it meets a solid
-        /// collider not on self or its children; boxes it already overlaps do not stop it.</summary>
+        /// collider not on self or its children; one it already overlaps stops it only if that
+        /// collider's near face lies past the box's centre (a box grown into the floor rests on it).</summary>
         static float Sweep(Vector3 lo, Vector3 hi, int axis, float d, List<Entry> solids, Transform self, ref Collider hit)
         {
             foreach (Entry e in solids)
@@ -257,8 +258,9 @@ namespace UnityEngine
                     if (k != axis && (lo[k] >= e.max[k] - Eps || hi[k] <= e.min[k] + Eps)) across = false;
                 if (!across) continue;
                 float gap;
-                if (d > 0 && e.min[axis] >= hi[axis] - Eps) gap = Math.Max(0, e.min[axis] - hi[axis]);
-                else if (d < 0 && e.max[axis] <= lo[axis] + Eps) gap = Math.Min(0, e.max[axis] - lo[axis]);
+                float mid = (lo[axis] + hi[axis]) * 0.5f;
+                if (d > 0 && e.min[axis] > mid) gap = Math.Max(0, e.min[axis] - hi[axis]);
+                else if (d < 0 && e.max[axis] < mid) gap = Math.Min(0, e.max[axis] - lo[axis]);
                 else continue;
                 if ((d > 0 ? gap < d : gap > d) && !e.c.transform.IsChildOf(self)) { d = gap; hit = e.c; }
             }
