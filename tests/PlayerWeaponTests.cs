@@ -85,6 +85,7 @@ public class PlayerWeaponTests
     public void SwitchWeaponSwapsGunAndBatAndASwingHitsWithMeleeDmgAndKnockback()
     {
         Play.StartRound();
+        Random.InitState(1);
         WeaponSwitching switching = WeaponSwitching.Instance;
         Animator gun = GunWeapon.Instance.weapon.animator;
         Assert.True(((GameObject)Scene.Hud["weapons"]).activeInHierarchy);
