@@ -825,8 +825,8 @@ public class LevelGenerator : GameAssets
         }
 
         OpenHallwayOutDoor();
-        // After DestroyOldestLevel, index 0 is the room just entered.
-        OnRoomEntered?.Invoke(_levels[0].levelType);
+        // The oldest room is still being removed, so index 1 is still the room just entered.
+        OnRoomEntered?.Invoke(_levels[1].levelType);
     }
 
     #endregion Door Generation
@@ -863,7 +863,7 @@ public class LevelGenerator : GameAssets
             {
                 // Door cells, columns and nodes cut off by raised pieces are left out of the
                 // candidate nodes for pallets.
-                if (!(d == 0 && w == lv.doorInIndex) && !(d == lv.depth && w == lv.doorOutIndex) && !_inaccessibleNodes.Contains((w, d)))
+                if (!(d == 0 && w == lv.doorInIndex) && !(d == lv.depth - 1 && w == lv.doorOutIndex) && !_inaccessibleNodes.Contains((w, d)))
                 {
                     switch (lv.floorNodes[w, d]._nodeType)
                     {
