@@ -206,6 +206,8 @@ namespace UnityEngine
             contacts.Clear();
             contacts.UnionWith(now);
 
+            // As in Unity, a step's trigger messages go out before its collision messages.
+            begun.Sort((p, q) => (q.Item1.isTrigger || q.Item2.isTrigger).CompareTo(p.Item1.isTrigger || p.Item2.isTrigger));
             foreach (var (a, b) in begun)
             {
                 if (!TakesPart(a) || !TakesPart(b)) continue;
