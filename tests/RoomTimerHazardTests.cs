@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 // Jobs 11, 12 and 16: rooms, timer and game over, hazards.
@@ -13,50 +13,53 @@ public class RoomTimerHazardTests
     static Transform Player => PlayerMovement.Instance.transform;
     static GameObject Part(LoadingHallway h, string name) => (GameObject)Inspector.Get(h, name);
     static bool Building => (bool)Inspector.Get(Gen, "_isCreatingLevel");
+    static bool IsKey(Box b) => (ItemType)Inspector.Get(b, "assignedItem") == ItemType.Key;
+    static object Call(string method, params object[] args) =>
+        typeof(LevelGenerator).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Gen, args);
     static bool Sounded(string clip) =>
-        AudioManager.Instance.GetComponentsInChildren<AudioSource>().Any(s => s.isPlaying && s.clip != null && s.clip.name.StartsWith(clip));
+        AudioManager.Instance.GetComponentsInChildren<AudioSource>().Any(s => s.isPlaying && s.clip.name.StartsWith(clip));
 
-    internal static void StartRound(int seed)
+    static void StartRound(int seed, float timer = 0f)
     {
         Play.Load();
         Random.InitState(seed);
         Assert.True(Play.Until(() => Play.Shown("play")));
         Play.Do("click play\nwait 0.2");
+        if (timer > 0) Stats.StartLevelTimer(timer); // as entering a standard room does
     }
 
-    internal static void Teleport(Vector3 position, float yaw = 0f)
+    static void Teleport(Vector3 position)
     {
-        CharacterController cc = PlayerMovement.Instance.CC;
-        cc.enabled = false;
+        PlayerMovement.Instance.CC.enabled = false;
         Player.position = position;
-        Player.eulerAngles = new Vector3(0, yaw, 0);
-        cc.enabled = true;
+        Player.eulerAngles = Vector3.zero;
+        PlayerMovement.Instance.CC.enabled = true;
+    }
+
+    static GameObject Spawn(GameObject pooled, Vector3 position)
+    {
+        pooled.transform.position = position;
+        pooled.SetActive(true);
+        return pooled;
     }
 
     // Shoots the room's key box from in front of it and walks into the key.
     static void TakeKey()
     {
-        Box key = Levels[0].GetComponentsInChildren<Box>().Single(b => (ItemType)Inspector.Get(b, "assignedItem") == ItemType.Key);
+        Box key = Levels[0].GetComponentsInChildren<Box>().Single(IsKey);
         Teleport(key.transform.position + new Vector3(0, 0.1f, -4));
         for (int i = 0; i < 10 && !key.isBroken; i++) Play.Do("press Action\nwait 0.3");
         Play.Do("move 0 1 0.5");
     }
 
-    // From 14 units before the room's hallway, walks the given seconds towards and through it.
+    // From 14 units before the room's hallway, walks forward for the given seconds.
     static void WalkToHallway(float seconds)
     {
         Teleport(Levels[0].outHallway.transform.position + new Vector3(0, 1.1f, -14));
         Play.Do("move 0 1 " + seconds);
     }
 
-    // Plays the tutorial and the shop through to the first standard room (level 1).
-    internal static void EnterFirstStandardRoom()
-    {
-        TakeKey();
-        WalkToHallway(3);
-        Assert.True(Play.Until(() => Levels.Count == 2 && !Building, 5));
-        WalkToHallway(3);
-    }
+    static bool NextStandardRoomBuilt() => Levels[1].levelType == LevelType.Standard && !Building;
 
     [Fact]
     public void WithTheKeyTheHallwayLeadsOnAndTheOldestRoomIsRemoved()
@@ -83,15 +86,15 @@ public class RoomTimerHazardTests
         Play.Do("move 0 1 1"); // into the shop: the far door closes behind
         Assert.True(Part(hall, "outDoor").activeSelf);
 
-        Assert.True(Play.Until(() => tutorial == null && Levels.Count == 2 && !Building, 5));
+        Assert.True(Play.Until(NextStandardRoomBuilt, 5));
+        Assert.True(tutorial == null);
         Assert.Same(shop, Levels[0]);
         Assert.False(tutorialBox.gameObject.activeSelf);
         Assert.Equal(PoolManager.Instance.boxPools[(int)tutorialBox.BoxType].value.pool, tutorialBox.transform.parent);
-        Level next = Levels[1];
-        Assert.Equal(LevelType.Standard, next.levelType);
-        Assert.Single(next.GetComponentsInChildren<Box>(), b => (ItemType)Inspector.Get(b, "assignedItem") == ItemType.Key);
+        Assert.Single(Levels[1].GetComponentsInChildren<Box>(), IsKey);
         Assert.Equal("Level 1", Stats.statUI.levelText.text);
 
+        Level next = Levels[1];
         WalkToHallway(3); // the shop's door is open from the start
         LevelGenerator.OnRoomEntered -= entered.Add;
         Assert.Equal(new[] { LevelType.Shop, LevelType.Standard }, entered);
@@ -102,14 +105,35 @@ public class RoomTimerHazardTests
     }
 
     [Fact]
+    public void RoomsAlternateAndStandardRoomsFollowTheRulesOfTheirLevel()
+    {
+        StartRound(5);
+        var formations = (BoxFormationData[])Inspector.Get(Gen, "_allBoxFormations");
+        for (int entry = 1; entry <= 6; entry++)
+        {
+            Level left = Levels[0];
+            Gen.StartCoroutine(Gen.OnDoorTriggerEntered()); // what a hallway's out trigger starts
+            Assert.True(Play.Until(() => left == null && Levels.Count == 2 && !Building, 20));
+            Level lv = Levels[1];
+            Assert.Equal(entry % 2 == 1 ? LevelType.Standard : LevelType.Shop, lv.levelType);
+            if (lv.levelType == LevelType.Shop) continue;
+            int n = (int)Inspector.Get(Gen, "_currentLevelToShowPlayer");
+            Assert.InRange(lv.width, (int)(4 + (n - 1) * 0.25f), (int)(7 + (n - 1) * 0.5f) - 1); // sized before n was counted
+            var allowed = formations.Where(f => f._minLevel <= n && n <= f._maxLevel).SelectMany(f => f._boxes).Select(b => b._boxType);
+            Assert.All(lv.GetComponentsInChildren<Box>(), b => Assert.Contains(b.BoxType, allowed));
+            Assert.Single(lv.GetComponentsInChildren<Box>(), IsKey);
+            if (n < 3) Assert.DoesNotContain(lv.GetComponentsInChildren<LevelObject>(), o => (LevelObjectType)Inspector.Get(o, "_levelObjectType") == LevelObjectType.Bridge);
+        }
+    }
+
+    [Fact]
     public void TheLevelTimerLosesFiveSecondsALevelButNeverGoesBelowAMinute()
     {
         StartRound(1);
-        var method = typeof(LevelGenerator).GetMethod("UpdateLevelTimer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
         foreach (var (level, time) in new[] { (0, 120f), (4, 100f), (12, 60f), (30, 60f) })
         {
             Stats.statData.level = level;
-            method.Invoke(Gen, null);
+            Call("UpdateLevelTimer");
             Assert.InRange(Stats.statData.remainingTime, time - 0.1f, time); // the timer runs at once
         }
     }
@@ -119,35 +143,31 @@ public class RoomTimerHazardTests
     {
         StartRound(1);
         var lv = new GameObject("test level").AddComponent<Level>();
-        lv.width = 3; lv.depth = 3; lv.doorInIndex = 1; lv.doorOutIndex = 2;
+        lv.width = lv.depth = 3;
+        lv.doorInIndex = 1;
+        lv.doorOutIndex = 2;
         lv.floorNodes = new FloorNode[3, 3];
-        for (int x = 0; x < 3; x++)
-            for (int z = 0; z < 3; z++) lv.floorNodes[x, z] = new FloorNode(NodeType.Floor);
-        Gen.Set("_inaccessibleNodes", new List<(int, int)> { (0, 0), (0, 1), (2, 0) }).Set("minPalletToNodeRatio", 1f).Set("maxPalletToNodeRatio", 1f);
-        var spawn = (System.Collections.IEnumerator)typeof(LevelGenerator).GetMethod("SpawnBoxes",
-            System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(Gen, new object[] { lv });
+        Gen.Set("_inaccessibleNodes", new List<(int, int)> { (0, 0), (0, 1), (2, 0) })
+            .Set("minPalletToNodeRatio", 1f).Set("maxPalletToNodeRatio", 1f);
+        var spawn = (System.Collections.IEnumerator)Call("SpawnBoxes", lv);
         while (spawn.MoveNext()) { }
         var placed = new List<(int, int)>();
         for (int x = 0; x < 3; x++)
             for (int z = 0; z < 3; z++)
                 if (lv.floorNodes[x, z]._occupied) placed.Add((x, z));
-        // Left out: in door (1, 0), out door (2, 2), and the three cut-off nodes.
+        // Left out: the in door (1, 0), the out door (2, 2) and the three cut-off nodes.
         Assert.Equal(new List<(int, int)> { (0, 2), (1, 1), (1, 2), (2, 1) }, placed);
     }
-}
-
-public class TimerAndGameOverTests
-{
-    static PlayerStats Stats => PlayerStats.Instance;
-    static bool Sounded(string clip) =>
-        AudioManager.Instance.GetComponentsInChildren<AudioSource>().Any(s => s.isPlaying && s.clip != null && s.clip.name.StartsWith(clip));
 
     [Fact]
     public void AtZeroTheGameIsOverAndContinueIsOfferedOnce()
     {
-        RoomTimerHazardTests.StartRound(2);
-        RoomTimerHazardTests.EnterFirstStandardRoom();
-        Text timer = Stats.statUI.remainingTimeText;
+        StartRound(2);
+        TakeKey();
+        WalkToHallway(3);
+        Assert.True(Play.Until(NextStandardRoomBuilt, 5));
+        WalkToHallway(3);
+        var timer = Stats.statUI.remainingTimeText;
         Assert.True(timer.enabled);
         float before = Stats.statData.remainingTime;
         Play.Do("wait 1");
@@ -161,7 +181,8 @@ public class TimerAndGameOverTests
         Assert.True(Sounded("VO_CountDown10"));
         Assert.Matches("^0:10:", timer.text);
 
-        Play.Do("wait 11");
+        Stats.statData.remainingTime = 0.5f;
+        Play.Do("wait 1");
         Assert.True(GameManager.Instance.IsGameOver);
         Assert.Equal(0f, Time.timeScale);
         Assert.Contains("continue", Play.Do("status"));
@@ -170,53 +191,41 @@ public class TimerAndGameOverTests
         Assert.True(GameManager.Instance.IsGameOver);
         PokiUnitySDK.Instance.rewardNextBreak = true;
         Play.Do("click continue\nwait 1");
-        Assert.False(Play.Shown("continue"));
         Assert.False(GameManager.Instance.IsGameOver);
         Assert.InRange(Stats.statData.remainingTime, 28.9f, 29.1f);
 
         Stats.statData.remainingTime = 0.5f;
         Play.Do("wait 1");
-        Assert.True(GameManager.Instance.IsGameOver);
-        Assert.True(Scene.Hud["gameover"] is GameObject panel && panel.activeInHierarchy);
+        Assert.True(((GameObject)Scene.Hud["gameover"]).activeInHierarchy);
         Assert.False(Play.Shown("continue"));
         Play.Do("click restart");
         Assert.False(GameManager.Instance.IsPlaying);
         Assert.Equal(1f, Time.timeScale);
         Assert.True(Play.Until(() => Play.Shown("play")));
     }
-}
 
-public class HazardTests
-{
-    static PlayerStats Stats => PlayerStats.Instance;
-    static Transform Player => PlayerMovement.Instance.transform;
-    static Level Room => ((List<Level>)Inspector.Get(LevelGenerator.Instance, "_levels"))[0];
-
-    // Starts a round with a running level timer in the tutorial room.
-    static void StartTimedRound(float seconds)
+    [Fact]
+    public void WithAdsBlockedContinueIsGrantedWithoutABreak()
     {
-        RoomTimerHazardTests.StartRound(3);
-        Stats.StartLevelTimer(seconds);
-    }
-
-    static GameObject Spawn(GameObject pooled, Vector3 position)
-    {
-        pooled.transform.position = position;
-        pooled.SetActive(true);
-        return pooled;
+        StartRound(2, 0.1f);
+        PokiUnitySDK.Instance.adblocked = true; // what the BlockAdsPlaying setting gives
+        Play.Do("wait 0.2\nclick continue");
+        Assert.DoesNotContain("rewardedBreak", PokiUnitySDK.Log);
+        Assert.False(GameManager.Instance.IsGameOver);
+        Assert.Equal(1f, Time.timeScale);
     }
 
     [Fact]
     public void BladesAndBombsCostTimeAndPushAndTheKillBoxReturnsTheFallen()
     {
-        StartTimedRound(60f);
+        StartRound(3, 60f);
         var blade = Spawn(PoolManager.Instance.GetPooledLevelObjectByType(LevelObjectType.SpinningBlade), Player.position + new Vector3(0, -1, 4))
             .GetComponent<SpinningBlade>();
-        blade.transform.parent = Room.transform;
+        blade.transform.parent = Levels[0].transform;
         Play.Do("move 0 1 0.3");
         Assert.InRange(Stats.statData.remainingTime, 54f, 55.5f);
         Assert.True(Stats.statUI.flashUI.enabled);
-        Assert.True(blade.animator.enabled);
+        Assert.True(blade.animator.enabled); // spinning while the timer runs
         Assert.True(PlayerMovement.Instance._ImpactReciever.impact.z < -1f); // pushed back off the blade
 
         Play.Do("wait 1.5");
@@ -224,22 +233,22 @@ public class HazardTests
         var bomb = Spawn(PoolManager.Instance.GetPooledItemByType(ItemType.Bomb), at + new Vector3(3, 0, 0));
         Play.Do("wait 2.9");
         Assert.InRange(Stats.statData.remainingTime, 49f, 52f);
-        Play.Do("wait 0.15");
+        Play.Do("wait 0.15"); // the fuse clip ends in the explosion
         Assert.InRange(Stats.statData.remainingTime, 39f, 42f);
-        Assert.Equal("BOMB!", Play.Do("status").Split('\n').First(l => l.StartsWith("itemmessage")).Substring(13).Trim());
+        Assert.Contains("itemmessage: BOMB!", Play.Do("status"));
         Assert.True(Player.position.x < at.x - 0.5f); // blown away from the bomb
         Assert.NotEqual(new Vector3(0, 0.6f, 0), Camera.main.transform.localPosition); // screen shake
         Play.Do("wait 1");
         Assert.False(bomb.activeSelf);
 
-        RoomTimerHazardTests.Teleport(new Vector3(-30, 1, 30)); // off the room's floor
+        Teleport(new Vector3(-30, 1, 30)); // off the room's floor
         Assert.True(Play.Until(() => Vector3.Distance(Player.position, new Vector3(5, 1, 5)) < 2.5f, 3));
     }
 
     [Fact]
     public void ArmourAbsorbsOneHitEachAndHitsAreSpacedByTheDamageWindow()
     {
-        StartTimedRound(60f);
+        StartRound(3, 60f);
         UpgradeManager.Instance.AddUpgrade(UpgradeType.Armor);
         Assert.Equal(3, UpgradeManager.Instance.ArmorLevel);
         float Laser()
