@@ -207,8 +207,7 @@ namespace UnityEngine
             contacts.UnionWith(now);
 
             // As in Unity, a step's trigger messages go out before its collision messages.
-            begun.Sort((p, q) => (q.Item1.isTrigger || q.Item2.isTrigger).CompareTo(p.Item1.isTrigger || p.Item2.isTrigger));
-            foreach (var (a, b) in begun)
+            foreach (var (a, b) in begun.OrderBy(p => !(p.Item1.isTrigger || p.Item2.isTrigger)))
             {
                 if (!TakesPart(a) || !TakesPart(b)) continue;
                 if (a.isTrigger || b.isTrigger)
