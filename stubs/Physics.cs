@@ -206,7 +206,8 @@ namespace UnityEngine
             contacts.Clear();
             contacts.UnionWith(now);
 
-            foreach (var (a, b) in begun)
+            // As in Unity, a step's trigger messages go out before its collision messages.
+            foreach (var (a, b) in begun.OrderBy(p => !(p.Item1.isTrigger || p.Item2.isTrigger)))
             {
                 if (!TakesPart(a) || !TakesPart(b)) continue;
                 if (a.isTrigger || b.isTrigger)
