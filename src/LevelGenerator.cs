@@ -825,8 +825,8 @@ public class LevelGenerator : GameAssets
         }
 
         OpenHallwayOutDoor();
-        // The oldest room is still being removed, so index 1 is still the room just entered.
-        OnRoomEntered?.Invoke(_levels[1].levelType);
+        // After DestroyOldestLevel, index 0 is the room just entered.
+        OnRoomEntered?.Invoke(_levels[0].levelType);
     }
 
     #endregion Door Generation

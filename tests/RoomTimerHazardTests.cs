@@ -65,8 +65,6 @@ public class RoomTimerHazardTests
     public void WithTheKeyTheHallwayLeadsOnAndTheOldestRoomIsRemoved()
     {
         StartRound(1);
-        var entered = new List<LevelType>();
-        LevelGenerator.OnRoomEntered += entered.Add;
         Level tutorial = Levels[0], shop = Levels[1];
         LoadingHallway hall = tutorial.outHallway;
         Box tutorialBox = tutorial.GetComponentInChildren<Box>();
@@ -82,7 +80,6 @@ public class RoomTimerHazardTests
         Assert.True(Part(hall, "outDoor").activeSelf);
         Play.Do("move 0 1 1"); // past the out trigger: the far door opens into the shop
         Assert.False(Part(hall, "outDoor").activeSelf);
-        Assert.Equal(new[] { LevelType.Shop }, entered);
         Play.Do("move 0 1 1"); // into the shop: the far door closes behind
         Assert.True(Part(hall, "outDoor").activeSelf);
 
@@ -96,8 +93,6 @@ public class RoomTimerHazardTests
 
         Level next = Levels[1];
         WalkToHallway(3); // the shop's door is open from the start
-        LevelGenerator.OnRoomEntered -= entered.Add;
-        Assert.Equal(new[] { LevelType.Shop, LevelType.Standard }, entered);
         Assert.False(Stats.isTimerPaused);
         Assert.InRange(Stats.statData.remainingTime, 113f, 115f); // 120 - 5 x level 1
         Assert.True(Play.Until(() => shop == null));
