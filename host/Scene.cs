@@ -163,10 +163,12 @@ public static class Scene
             },
             KeyButtons = new[]
             {
-                Label("BuyKey", storeWindow.transform, "Press Buy to purchase", "buyhint", false).gameObject,
-                Label("AdKey", storeWindow.transform, "Press Buy to watch an ad", "adhint", false).gameObject
+                Label("BuyKey", storeWindow.transform, "Press Buy to purchase", "buyhint").gameObject,
+                Label("AdKey", storeWindow.transform, "Press Buy to watch an ad", "adhint").gameObject
             }
         };
+        // StoreManager shows one hint by activating its object.
+        foreach (GameObject hint in store.itemUIAssets.KeyButtons) hint.SetActive(false);
         store.Set("itemPopUpWindow", storeWindow.transform as RectTransform);
 
         // Mobile controls: shown by GameManager during play in mobile mode.
