@@ -45,9 +45,10 @@ public class ShopUpgradeTests
     static Box BoxAhead(BoxType type, float distance)
     {
         Box box = PoolManager.Instance.GetPooledBoxByType(type).GetComponent<Box>();
-        Vector3 at = Player.position + Player.forward * distance;
-        box.transform.position = new Vector3(at.x, box.MaxHealth() > 8 ? 2f : 1f, at.z);
         box.gameObject.SetActive(true);
+        Vector3 at = Player.position + Player.forward * distance;
+        // A box is 2 units across times its scale.
+        box.transform.position = new Vector3(at.x, box.transform.localScale.y, at.z);
         return box;
     }
 
@@ -70,6 +71,8 @@ public class ShopUpgradeTests
         Assert.Equal(0, Stats.statData.cash);
         Assert.Equal("Purchased!", Store.itemUIAssets.price.text);
         Assert.True(Store.slotPurchased[0]);
+        Transform item = PoolManager.Instance.storePools[(int)U.Homerun].value.pool.GetChild(0);
+        Assert.True(item.GetComponent<Animator>().GetBool("Lower"));
         Assert.DoesNotContain("[store]", Play.Do("wait 0.1\nstatus"));
         Assert.Equal(10 + GameManager.Instance.gameSettings.itemWeightIncrease, Weight(U.Homerun));
     }
@@ -92,10 +95,11 @@ public class ShopUpgradeTests
         Assert.Equal(time, Stats.statData.remainingTime);
         Assert.DoesNotContain("armor3", Play.Do("status"));
         // The clip holds seven shots; the faster player walks 11 units a second.
-        Teleport(new Vector3(10f, 1f, 90f));
+        Vector3 start = ShopDisplay.Instance.itemDisplayPositions[0].position - new Vector3(0f, 0f, 8f);
+        Teleport(start);
         Assert.Equal(7, Upgrades.ammo);
         Play.Do("move 1 0 1");
-        Assert.Equal(21f, Player.position.x, 1);
+        Assert.Equal(start.x + 11f, Player.position.x, 1);
     }
 
     [Fact]
