@@ -420,6 +420,9 @@ public static class Prefabs
             case BoxType.SpawnBlack:
             case BoxType.SpawnGold:
                 var enemy = (EnemyType)(type - BoxType.SpawnGreen);
+                // Enemies come out at the mesh: on the floor in front of the spawner, clear of its
+                // collider, which they would otherwise break on their first contact.
+                mesh.transform.localPosition = new Vector3(0f, -1f, 4f);
                 return root.AddComponent<EnemySpawner>().Set("_enemy", enemy).Set("_maxEnemies", 3).Set("_requiredWaitTime", 6f);
             default:
                 return root.AddComponent<Box>();

@@ -474,7 +474,7 @@ public class Enemy : GameAssets, IAttackable, IPoolable
                 }
             }
 
-            var direction = destination; // Get the current destination
+            var direction = IsWaiting ? Vector2.zero : destination; // Get the current destination; none once a wait has begun
             // EatChase enemies double their speed while the player is within chase range.
             float moveSpeed = enemyTypeData.primaryState == PrimaryState.EatChase && IsPlayerInRange ? MoveSpeed * 2 : MoveSpeed; // Get the move speed
 

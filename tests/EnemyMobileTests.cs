@@ -1,0 +1,209 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+using Object = UnityEngine.Object;
+
+// Jobs 15 and 19: enemies, mobile mode.
+public class EnemyMobileTests
+{
+    readonly ITestOutputHelper log;
+    public EnemyMobileTests(ITestOutputHelper log) { this.log = log; }
+
+    // Loads, adds boxes to the first room's formation before the room is built (x, z from its
+    // centre; the player starts at -20, -20, which is 5, 5 in the world) and clicks play.
+    static void StartWith(params (BoxType type, float x, float z, float yaw)[] boxes)
+    {
+        Play.Load();
+        Random.InitState(1);
+        var data = (BoxFormationData)Inspector.Get(LevelGenerator.Instance, "_tutorialBoxFormation");
+        data._boxes = data._boxes.Concat(boxes.Select(b => new BoxSaveData
+            { _boxType = b.type, _position = new Vector3(b.x, 1, b.z), _eulerAngles = new Vector3(0, b.yaw, 0) })).ToArray();
+        Assert.True(Play.Until(() => Play.Shown("play")));
+        Play.Do("click play");
+    }
+
+    // An enemy out of its pool as a spawner sends it, its primary state changed if given.
+    static Enemy Put(EnemyType type, float x, float z, PrimaryState? state = null)
+    {
+        var e = PoolManager.Instance.GetPooledEnemyByType(type).GetComponent<Enemy>();
+        if (state != null)
+        {
+            e.enemyTypeData = Object.Instantiate(e.enemyTypeData);
+            e.enemyTypeData.primaryState = state.Value;
+        }
+        e.transform.position = new Vector3(x, 1, z);
+        e.gameObject.SetActive(true);
+        return e;
+    }
+
+    static Enemy[] Enemies() => Object.FindObjectsOfType<Enemy>();
+    static Vector2 Heading(Enemy e) => (Vector2)Inspector.Get(e, "destination");
+    static float TimeLeft => PlayerStats.Instance.statData.remainingTime;
+    static Vector3 Flat(Vector3 v) => new Vector3(v.x, 0, v.z);
+    static Item[] Drops(ItemType type, Enemy e) => Object.FindObjectsOfType<Item>().Where(i =>
+        ((ItemTypeData)Inspector.Get(i, "itemData")).type == type && Flat(i.transform.position - e.transform.position).magnitude < 1f).ToArray();
+    static bool Active(BulletType type) =>
+        PoolManager.Instance.bulletPools[(int)type].value.pool.Cast<Transform>().Any(t => t.gameObject.activeSelf);
+
+    [Fact]
+    public void SpawnersOfTheEnteredRoomSendEnemiesThatShootAndDie()
+    {
+        StartWith((BoxType.SpawnBlue, -16, -9, -90)); // at 9, 16; its enemies come out at 5, 16
+        var spawner = Object.FindObjectsOfType<EnemySpawner>().Single();
+        Enemy blue = Enemies().Single();
+        Assert.Equal(EnemyType.Blue, blue.enemyTypeData.enemyType);
+        Assert.Same(spawner.transform.parent, blue.transform.parent);
+        float time = TimeLeft;
+        Assert.True(Play.Until(() => TimeLeft < time, 5f)); // its shot's laser
+        Assert.Equal(time - 3f, TimeLeft);
+        var score = PlayerStats.Instance.statData.score;
+        Play.Do("look -22.5 0\nhold Action 1.5"); // face it and fire
+        Assert.True(blue.IsDead);
+        Assert.Equal(score + 150, PlayerStats.Instance.statData.score);
+        log.WriteLine(blue.transform.position + " " + string.Join(",", Object.FindObjectsOfType<Item>().Select(i => i.transform.position)));
+        Assert.Single(Drops(ItemType.Cash, blue));
+        Assert.True(Play.Until(() => !blue.gameObject.activeSelf, 1f)); // its death clip's event
+        Assert.Same(PoolManager.Instance.enemyPools[1].value.pool, blue.transform.parent);
+    }
+
+    [Fact]
+    public void ChasersAndHitHuntersHeadForThePlayerAvoidersFleeItAndHitsFlashAndPush()
+    {
+        Play.StartRound();
+        Enemy red = Put(EnemyType.Red, 13, 5), gold = Put(EnemyType.Gold, 5, 13), black = Put(EnemyType.Black, 13, 13);
+        Engine.Run(0.1f);
+        Assert.Equal(new Vector2(-1, 0), Heading(red));
+        Assert.Equal(new Vector2(0, 1), Heading(gold));
+        Assert.True(red.enemySettings.isJumping && gold.enemySettings.isJumping);
+        // The hunter looks only ahead, along an axis, so it has not seen the player on its diagonal.
+        Vector3 toPlayer = Flat(PlayerMovement.Instance.transform.position - black.transform.position).normalized;
+        Assert.True(Vector3.Dot(new Vector3(Heading(black).x, 0, Heading(black).y), toPlayer) < 0.9f);
+        black.OnAttackedHandler(1f); // a hit flashes it red, pushes it away and shows it the player
+        Engine.Step();
+        Assert.True(((Renderer[])Inspector.Get(black, "enemyRends"))[0].materials[0].GetColor("_BaseColor").r > 0.8f);
+        Assert.True(Vector3.Dot(Flat(black.Receiver.impact), toPlayer) < 0f);
+        Assert.True(Vector3.Dot(new Vector3(Heading(black).x, 0, Heading(black).y), toPlayer) > 0.999f);
+    }
+
+    [Fact]
+    public void EatersGoForBoxesButNotSpawnersAndGrowUpToTheirCap()
+    {
+        Play.StartRound();
+        Enemy green = Put(EnemyType.Green, 50, 10);
+        foreach (var (x, z) in new[] { (46f, 10f), (54f, 10f), (50f, 6f), (50f, 14f) })
+        {
+            var box = PoolManager.Instance.GetPooledBoxByType(BoxType.Wooden);
+            box.transform.position = new Vector3(x, 1, z);
+            box.SetActive(true);
+        }
+        Engine.Run(0.1f);
+        Box target = (Box)Inspector.Get(green, "boxObject");
+        Assert.NotNull(target);
+        Assert.True(Play.Until(() => target.isBroken, 3f));
+        Engine.Step();
+        Assert.Equal(1.25f, green.transform.localScale.x, 3);
+        for (int i = 0; i < 10; i++) green.SetGrowValue();
+        Engine.Step();
+        Assert.Equal(green.enemyTypeData.maxGrowScale, green.transform.localScale.x);
+    }
+
+    [Fact]
+    public void ShootersFireAtThePlayerOnTheirAnimationEventWhenTheirStateAllows()
+    {
+        Play.StartRound();
+        Put(EnemyType.Blue, 5, 15);
+        Put(EnemyType.Blue, 50, 50, PrimaryState.ShootChase); // out of range: it holds its fire
+        Engine.Run(1.1f);
+        Bullet shot = Object.FindObjectsOfType<Bullet>().Single();
+        Vector3 toPlayer = (PlayerMovement.Instance.transform.position - shot.transform.position).normalized;
+        Assert.True(Vector3.Dot(shot.GetComponent<Rigidbody>().velocity.normalized, toPlayer) > 0.99f);
+    }
+
+    [Fact]
+    public void WithoutATargetEnemiesIdleWanderWaitOrBomb()
+    {
+        Play.StartRound();
+        Enemy blue = Put(EnemyType.Blue, 55, 55), red = Put(EnemyType.Red, 50, 20), black = Put(EnemyType.Black, 10, 55);
+        Engine.Run(0.5f);
+        Assert.Equal(Vector2.zero, Heading(blue));
+        Assert.True(Vector3.Dot(blue.transform.forward, Flat(PlayerMovement.Instance.transform.position - blue.transform.position).normalized) > 0.99f);
+        Assert.True(Play.Until(() => red.enemySettings.isWaiting, 4f));
+        Vector3 at = red.transform.position;
+        Engine.Run(0.5f);
+        Assert.Equal(Flat(at), Flat(red.transform.position));
+        Assert.True(red.enemySettings.isWaiting);
+        Assert.True(Play.Until(() => Active(BulletType.EnemyBomb), 4f));
+        Assert.True(black.enemySettings.isWaiting);
+    }
+
+    [Fact]
+    public void TouchingThePlayerCostsTimeAndEnemiesBumpEachOther()
+    {
+        Play.StartRound();
+        float time = TimeLeft;
+        Enemy red = Put(EnemyType.Red, 6.2f, 5);
+        Engine.Step();
+        Assert.Equal(time - 0.5f, TimeLeft);
+        Assert.True(red.IsBumped);
+        Engine.Run(1.5f);
+        Vector3 p = PlayerMovement.Instance.transform.position;
+        Put(EnemyType.Black, p.x, p.z + 1.2f);
+        Engine.Step();
+        Assert.Equal(time - 3f, TimeLeft);
+    }
+
+    [Fact]
+    public void SpawnersKeepToTheirCapDeathScoresDropsAndFreesASlotAndANukeKillsTheirEnemies()
+    {
+        StartWith((BoxType.SpawnBlue, 10, 10, 180));
+        var spawner = Object.FindObjectsOfType<EnemySpawner>().Single();
+        spawner.Set("_requiredWaitTime", 0.5f);
+        Engine.Run(1.5f);
+        Enemy[] three = Enemies();
+        Assert.Equal(3, three.Length);
+        Engine.Run(1f);
+        Assert.Equal(3, Enemies().Length);
+
+        Enemy first = three[0];
+        UpgradeManager.Instance.AddUpgrade(UpgradeType.ComboKing);
+        Play.Do("press SwitchWeapon\nwait 0.6");
+        var score = PlayerStats.Instance.statData.score;
+        first.OnAttackedHandler(99f);
+        Assert.Equal(score + 150, PlayerStats.Instance.statData.score);
+        Assert.True(PlayerStats.Instance.statUI.comboObject.activeSelf);
+        Assert.Single(Drops(ItemType.Cash, first));
+        Assert.Equal(3, Enemies().Length);
+        Assert.True(Play.Until(() => Enemies().Length == 2, 1.1f));
+        Assert.True(Play.Until(() => Enemies().Length == 3, 0.6f)); // its slot is free again
+
+        UpgradeManager.Instance.SetPowerActive(PowerType.Nuke, true); // a nuke breaks the spawner and kills its enemies
+        Assert.True(Play.Until(() => spawner.isBroken, 3.5f));
+        Assert.True(Enemies().All(e => e.IsDead));
+        Assert.True(Play.Until(() => Enemies().Length == 0, 1.1f));
+    }
+
+    [Fact]
+    public void MobileControlsMoveLookJumpShootAndPause()
+    {
+        Play.StartRound(true);
+        Assert.True(new[] { "shoot", "jump", "swap", "pause" }.All(Play.Shown));
+        Assert.Equal("Tap", WeaponSwitching.Instance.swapText.text);
+        Transform player = PlayerMovement.Instance.transform;
+        Vector3 start = player.position;
+        Play.Do("touch move 0 1 0.5\ntouch look 10 0");
+        Assert.Equal(5f, Flat(player.position - start).magnitude, 1); // forward, at 45 degrees
+        Assert.Equal(start.x - player.position.x, start.z - player.position.z, 3);
+        Assert.Equal(65f, player.eulerAngles.y, 3);
+        Play.Do("click jump\nwait 0.2");
+        Assert.True(player.position.y > start.y + 1f);
+        int ammo = UpgradeManager.Instance.ammo;
+        Play.Do("click shoot\nwait 0.6\nclick stopshoot");
+        Assert.Equal(ammo - 3, UpgradeManager.Instance.ammo);
+        Play.Do("wait 0.6");
+        Assert.Equal(ammo - 3, UpgradeManager.Instance.ammo);
+        Play.Do("click pause");
+        Assert.True(GameManager.Instance.IsPaused);
+        Assert.True(Play.Shown("close") == false && Scene.Hud["pausemenu"] is GameObject menu && menu.activeSelf);
+    }
+}
