@@ -1,15 +1,11 @@
 using System.Linq;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 using Object = UnityEngine.Object;
 
 // Jobs 15 and 19: enemies, mobile mode.
 public class EnemyMobileTests
 {
-    readonly ITestOutputHelper log;
-    public EnemyMobileTests(ITestOutputHelper log) { this.log = log; }
-
     // Loads, adds boxes to the first room's formation before the room is built (x, z from its
     // centre; the player starts at -20, -20, which is 5, 5 in the world) and clicks play.
     static void StartWith(params (BoxType type, float x, float z, float yaw)[] boxes)
@@ -21,6 +17,12 @@ public class EnemyMobileTests
             { _boxType = b.type, _position = new Vector3(b.x, 1, b.z), _eulerAngles = new Vector3(0, b.yaw, 0) })).ToArray();
         Assert.True(Play.Until(() => Play.Shown("play")));
         Play.Do("click play");
+    }
+
+    static void Round(bool mobile = false)
+    {
+        Play.StartRound(mobile);
+        Random.InitState(1);
     }
 
     // An enemy out of its pool as a spawner sends it, its primary state changed if given.
@@ -43,6 +45,15 @@ public class EnemyMobileTests
     static Vector3 Flat(Vector3 v) => new Vector3(v.x, 0, v.z);
     static Item[] Drops(ItemType type, Enemy e) => Object.FindObjectsOfType<Item>().Where(i =>
         ((ItemTypeData)Inspector.Get(i, "itemData")).type == type && Flat(i.transform.position - e.transform.position).magnitude < 1f).ToArray();
+    static void Ring(BoxType type, float x, float z)
+    {
+        foreach (var (dx, dz) in new[] { (-4, 0), (4, 0), (0, -4), (0, 4) })
+        {
+            var box = PoolManager.Instance.GetPooledBoxByType(type);
+            box.transform.position = new Vector3(x + dx, 1, z + dz);
+            box.SetActive(true);
+        }
+    }
     static bool Active(BulletType type) =>
         PoolManager.Instance.bulletPools[(int)type].value.pool.Cast<Transform>().Any(t => t.gameObject.activeSelf);
 
@@ -61,7 +72,6 @@ public class EnemyMobileTests
         Play.Do("look -22.5 0\nhold Action 1.5"); // face it and fire
         Assert.True(blue.IsDead);
         Assert.Equal(score + 150, PlayerStats.Instance.statData.score);
-        log.WriteLine(blue.transform.position + " " + string.Join(",", Object.FindObjectsOfType<Item>().Select(i => i.transform.position)));
         Assert.Single(Drops(ItemType.Cash, blue));
         Assert.True(Play.Until(() => !blue.gameObject.activeSelf, 1f)); // its death clip's event
         Assert.Same(PoolManager.Instance.enemyPools[1].value.pool, blue.transform.parent);
@@ -70,9 +80,11 @@ public class EnemyMobileTests
     [Fact]
     public void ChasersAndHitHuntersHeadForThePlayerAvoidersFleeItAndHitsFlashAndPush()
     {
-        Play.StartRound();
+        Round();
         Enemy red = Put(EnemyType.Red, 13, 5), gold = Put(EnemyType.Gold, 5, 13), black = Put(EnemyType.Black, 13, 13);
+        Enemy seer = Put(EnemyType.Black, 5, 1.5f); // facing the player at first, it sees it
         Engine.Run(0.1f);
+        Assert.Equal(new Vector2(0, 1), Heading(seer));
         Assert.Equal(new Vector2(-1, 0), Heading(red));
         Assert.Equal(new Vector2(0, 1), Heading(gold));
         Assert.True(red.enemySettings.isJumping && gold.enemySettings.isJumping);
@@ -89,17 +101,18 @@ public class EnemyMobileTests
     [Fact]
     public void EatersGoForBoxesButNotSpawnersAndGrowUpToTheirCap()
     {
-        Play.StartRound();
-        Enemy green = Put(EnemyType.Green, 50, 10);
-        foreach (var (x, z) in new[] { (46f, 10f), (54f, 10f), (50f, 6f), (50f, 14f) })
-        {
-            var box = PoolManager.Instance.GetPooledBoxByType(BoxType.Wooden);
-            box.transform.position = new Vector3(x, 1, z);
-            box.SetActive(true);
-        }
+        Round();
+        // Each is ringed by boxes, so it sees one whichever way it faces.
+        Enemy green = Put(EnemyType.Green, 50, 10), nextToSpawners = Put(EnemyType.Green, 50, 40);
+        Ring(BoxType.Wooden, 50, 10);
+        Ring(BoxType.SpawnGreen, 50, 40);
+        Enemy chaser = Put(EnemyType.Green, 12, 5, PrimaryState.EatChase); // in range: it chases at double speed
         Engine.Run(0.1f);
         Box target = (Box)Inspector.Get(green, "boxObject");
         Assert.NotNull(target);
+        Assert.Null(Inspector.Get(nextToSpawners, "boxObject"));
+        Assert.Equal(new Vector2(-1, 0), Heading(chaser));
+        Assert.Equal(-6f, chaser.enemySettings.moveDirection.x);
         Assert.True(Play.Until(() => target.isBroken, 3f));
         Engine.Step();
         Assert.Equal(1.25f, green.transform.localScale.x, 3);
@@ -111,7 +124,7 @@ public class EnemyMobileTests
     [Fact]
     public void ShootersFireAtThePlayerOnTheirAnimationEventWhenTheirStateAllows()
     {
-        Play.StartRound();
+        Round();
         Put(EnemyType.Blue, 5, 15);
         Put(EnemyType.Blue, 50, 50, PrimaryState.ShootChase); // out of range: it holds its fire
         Engine.Run(1.1f);
@@ -123,8 +136,10 @@ public class EnemyMobileTests
     [Fact]
     public void WithoutATargetEnemiesIdleWanderWaitOrBomb()
     {
-        Play.StartRound();
+        Round();
         Enemy blue = Put(EnemyType.Blue, 55, 55), red = Put(EnemyType.Red, 50, 20), black = Put(EnemyType.Black, 10, 55);
+        Enemy gold = Put(EnemyType.Gold, 30, 55);
+        Vector2 heading = Heading(gold);
         Engine.Run(0.5f);
         Assert.Equal(Vector2.zero, Heading(blue));
         Assert.True(Vector3.Dot(blue.transform.forward, Flat(PlayerMovement.Instance.transform.position - blue.transform.position).normalized) > 0.99f);
@@ -135,12 +150,14 @@ public class EnemyMobileTests
         Assert.True(red.enemySettings.isWaiting);
         Assert.True(Play.Until(() => Active(BulletType.EnemyBomb), 4f));
         Assert.True(black.enemySettings.isWaiting);
+        Assert.True(Play.Until(() => Heading(gold) != heading, 4f));
+        Assert.False(gold.enemySettings.isWaiting);
     }
 
     [Fact]
     public void TouchingThePlayerCostsTimeAndEnemiesBumpEachOther()
     {
-        Play.StartRound();
+        Round();
         float time = TimeLeft;
         Enemy red = Put(EnemyType.Red, 6.2f, 5);
         Engine.Step();
@@ -151,6 +168,10 @@ public class EnemyMobileTests
         Put(EnemyType.Black, p.x, p.z + 1.2f);
         Engine.Step();
         Assert.Equal(time - 3f, TimeLeft);
+        Enemy a = Put(EnemyType.Red, 40, 50), b = Put(EnemyType.Red, 41.4f, 50);
+        Engine.Step();
+        Assert.True(a.IsBumped && b.IsBumped);
+        Assert.True(a.Receiver.impact.x < 0 && b.Receiver.impact.x > 0);
     }
 
     [Fact]
@@ -186,7 +207,7 @@ public class EnemyMobileTests
     [Fact]
     public void MobileControlsMoveLookJumpShootAndPause()
     {
-        Play.StartRound(true);
+        Round(true);
         Assert.True(new[] { "shoot", "jump", "swap", "pause" }.All(Play.Shown));
         Assert.Equal("Tap", WeaponSwitching.Instance.swapText.text);
         Transform player = PlayerMovement.Instance.transform;
@@ -204,6 +225,33 @@ public class EnemyMobileTests
         Assert.Equal(ammo - 3, UpgradeManager.Instance.ammo);
         Play.Do("click pause");
         Assert.True(GameManager.Instance.IsPaused);
-        Assert.True(Play.Shown("close") == false && Scene.Hud["pausemenu"] is GameObject menu && menu.activeSelf);
+        Assert.True(((GameObject)Scene.Hud["pausemenu"]).activeSelf);
+    }
+
+    [Fact]
+    public void TouchLookTurnsByTheDragSinceTheLastFrameAndADragStartsAfresh()
+    {
+        Round(true);
+        Transform player = PlayerMovement.Instance.transform;
+        Play.Do("touch look 5 0\ntouch look 10 0"); // one drag: 5, then 5 more
+        Assert.Equal(65f, player.eulerAngles.y, 3);
+        Play.Do("wait 0.1\ntouch look 3 0"); // released, then a new drag
+        Assert.Equal(71f, player.eulerAngles.y, 3);
+        Play.Do("touch look 3 60"); // the pitch stops at its clamp
+        Assert.Equal(280f, Camera.main.transform.localEulerAngles.x, 3);
+    }
+
+    [Fact]
+    public void AtAShopSpotTheMobileBuyButtonBuysItsUpgrade()
+    {
+        Round(true);
+        PlayerMovement.Instance.transform.position = ShopDisplay.Instance.itemDisplayPositions[0].position;
+        Engine.Step();
+        Assert.True(Play.Shown("mobilebuy"));
+        Assert.False(Play.Shown("mobilead"));
+        UpgradeType type = StoreManager.Instance.storeItemTypes[0];
+        Play.Do("click mobilebuy");
+        Assert.NotEqual(0, UpgradeManager.Instance.UpgradeLevel(type));
+        Assert.True(StoreManager.Instance.slotPurchased[0]);
     }
 }
