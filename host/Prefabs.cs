@@ -422,7 +422,7 @@ public static class Prefabs
                 var enemy = (EnemyType)(type - BoxType.SpawnGreen);
                 // Enemies come out at the mesh: on the floor in front of the spawner, clear of its
                 // collider, which they would otherwise break on their first contact.
-                mesh.transform.localPosition = new Vector3(0f, -1f, 4f);
+                mesh.transform.localPosition = new Vector3(0f, -1f, 3.5f);
                 return root.AddComponent<EnemySpawner>().Set("_enemy", enemy).Set("_maxEnemies", 3).Set("_requiredWaitTime", 6f);
             default:
                 return root.AddComponent<Box>();

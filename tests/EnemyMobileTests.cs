@@ -60,7 +60,7 @@ public class EnemyMobileTests
     [Fact]
     public void SpawnersOfTheEnteredRoomSendEnemiesThatShootAndDie()
     {
-        StartWith((BoxType.SpawnBlue, -16, -9, -90)); // at 9, 16; its enemies come out at 5, 16
+        StartWith((BoxType.SpawnBlue, -16.5f, -9, -90)); // at 8.5, 16; its enemies come out at 5, 16
         var spawner = Object.FindObjectsOfType<EnemySpawner>().Single();
         Enemy blue = Enemies().Single();
         Assert.Equal(EnemyType.Blue, blue.enemyTypeData.enemyType);
@@ -177,7 +177,7 @@ public class EnemyMobileTests
     [Fact]
     public void SpawnersKeepToTheirCapDeathScoresDropsAndFreesASlotAndANukeKillsTheirEnemies()
     {
-        StartWith((BoxType.SpawnBlue, 10, 10, 180));
+        StartWith((BoxType.SpawnBlue, 25, -5, 180)); // at 50, 20; its enemies come out at 50, 16.5
         var spawner = Object.FindObjectsOfType<EnemySpawner>().Single();
         spawner.Set("_requiredWaitTime", 0.5f);
         Engine.Run(1.5f);
