@@ -6,19 +6,20 @@ using Object = UnityEngine.Object;
 // Jobs 15 and 19: enemies, mobile mode.
 public class EnemyMobileTests
 {
-    // Loads, adds boxes to the first room's formation before the room is built (x, z from its
+    // Loads, adds a box to the first room's formation before the room is built (x, z from its
     // centre; the player starts at -20, -20, which is 5, 5 in the world) and clicks play.
-    static void StartWith(params (BoxType type, float x, float z, float yaw)[] boxes)
+    static void StartWith(BoxType type, float x, float z, float yaw)
     {
         Play.Load();
         Random.InitState(1);
         var data = (BoxFormationData)Inspector.Get(LevelGenerator.Instance, "_tutorialBoxFormation");
-        data._boxes = data._boxes.Concat(boxes.Select(b => new BoxSaveData
-            { _boxType = b.type, _position = new Vector3(b.x, 1, b.z), _eulerAngles = new Vector3(0, b.yaw, 0) })).ToArray();
+        data._boxes = data._boxes.Append(new BoxSaveData
+            { _boxType = type, _position = new Vector3(x, 1, z), _eulerAngles = new Vector3(0, yaw, 0) }).ToArray();
         Assert.True(Play.Until(() => Play.Shown("play")));
         Play.Do("click play");
     }
 
+    // Starts a round in the first room, its randomness seeded.
     static void Round(bool mobile = false)
     {
         Play.StartRound(mobile);
@@ -60,7 +61,7 @@ public class EnemyMobileTests
     [Fact]
     public void SpawnersOfTheEnteredRoomSendEnemiesThatShootAndDie()
     {
-        StartWith((BoxType.SpawnBlue, -16.5f, -9, -90)); // at 8.5, 16; its enemies come out at 5, 16
+        StartWith(BoxType.SpawnBlue, -16.5f, -9, -90); // at 8.5, 16; its enemies come out at 5, 16
         var spawner = Object.FindObjectsOfType<EnemySpawner>().Single();
         Enemy blue = Enemies().Single();
         Assert.Equal(EnemyType.Blue, blue.enemyTypeData.enemyType);
@@ -165,7 +166,7 @@ public class EnemyMobileTests
         Assert.True(red.IsBumped);
         Engine.Run(1.5f);
         Vector3 p = PlayerMovement.Instance.transform.position;
-        Put(EnemyType.Black, p.x, p.z + 1.2f);
+        Put(EnemyType.Black, p.x, p.z + 1.2f); // a black one costs 2.5
         Engine.Step();
         Assert.Equal(time - 3f, TimeLeft);
         Enemy a = Put(EnemyType.Red, 40, 50), b = Put(EnemyType.Red, 41.4f, 50);
@@ -177,7 +178,7 @@ public class EnemyMobileTests
     [Fact]
     public void SpawnersKeepToTheirCapDeathScoresDropsAndFreesASlotAndANukeKillsTheirEnemies()
     {
-        StartWith((BoxType.SpawnBlue, 25, -5, 180)); // at 50, 20; its enemies come out at 50, 16.5
+        StartWith(BoxType.SpawnBlue, 25, -5, 180); // at 50, 20; its enemies come out at 50, 16.5
         var spawner = Object.FindObjectsOfType<EnemySpawner>().Single();
         spawner.Set("_requiredWaitTime", 0.5f);
         Engine.Run(1.5f);
@@ -245,6 +246,7 @@ public class EnemyMobileTests
     public void AtAShopSpotTheMobileBuyButtonBuysItsUpgrade()
     {
         Round(true);
+        // Put at the first spot of the shop room (the walk there belongs to the rooms' job).
         PlayerMovement.Instance.transform.position = ShopDisplay.Instance.itemDisplayPositions[0].position;
         Engine.Step();
         Assert.True(Play.Shown("mobilebuy"));
