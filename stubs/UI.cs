@@ -37,11 +37,6 @@ namespace UnityEngine.Events
             listeners.Add(new Listener { target = call.Target as Object, call = call });
         }
 
-        public void RemoveListener(UnityAction<T0> call)
-        {
-            listeners.RemoveAll(l => l.call == call);
-        }
-
         public void Invoke(T0 arg0)
         {
             foreach (Listener l in listeners.ToArray())
