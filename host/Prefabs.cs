@@ -39,8 +39,24 @@ public static class Prefabs
         Items = new GameObject[8];
         for (int i = 0; i < Items.Length; i++)
             Items[i] = (ItemType)i == ItemType.Bomb ? BombItem() : ItemPrefab(ItemData[i]);
-        LevelObjects = new[] { Floor(), Hallway(), SpinningBladePrefab(), RaisedFloor(), Barrier(), Bridge(),
-            Platform(), Sign(), Wall(LevelObjectType.Wall, 20f), Wall(LevelObjectType.WallHalf, 10f) };
+        LevelObjects = new[]
+        {
+            // A 10 x 10 piece, top at y = 0; the generator scales it to the room (and flips it as ceiling).
+            Block(LevelObjectType.Floor, new Vector3(10f, 1f, 10f), new Vector3(0f, -0.5f, 0f)),
+            Hallway(), SpinningBladePrefab(),
+            // A raised block on one node.
+            Block(LevelObjectType.RaisedFloor, new Vector3(10f, 3f, 10f), new Vector3(0f, 1.5f, 0f)),
+            Barrier(),
+            // Unit size: the generator scales it to (room width, 1, 10).
+            Block(LevelObjectType.Bridge, new Vector3(1f, 1f, 1f), new Vector3(0f, -0.5f, 0f)),
+            Block(LevelObjectType.Platform, new Vector3(6f, 2f, 6f), new Vector3(0f, 1f, 0f)),
+            Sign(),
+            // Walls stand up by their 90 degree x rotation: x is the length (one or two pieces), y the
+            // thickness, z the height. Centred at half the room height, 36 covers rooms up to 3 pieces
+            // high (the generator's height) without reaching down to the kill box at y = -10.
+            Block(LevelObjectType.Wall, new Vector3(20f, 1f, 36f)),
+            Block(LevelObjectType.WallHalf, new Vector3(10f, 1f, 36f)),
+        };
         StoreItems = new GameObject[18];
         for (int i = 0; i < StoreItems.Length; i++)
             StoreItems[i] = StoreItemPrefab((UpgradeType)i);
@@ -189,14 +205,14 @@ public static class Prefabs
 
     static ParticleSystem Particles(GameObject parent, string name) => Child(parent, name).AddComponent<ParticleSystem>();
 
-    static Animator Anim(GameObject go, string defaultState)
+    internal static Animator Anim(GameObject go, string defaultState)
     {
         var anim = go.AddComponent<Animator>();
         anim.defaultState = defaultState;
         return anim;
     }
 
-    static AnimationEvent Event(float time, string function, int arg = 0) =>
+    internal static AnimationEvent Event(float time, string function, int arg = 0) =>
         new AnimationEvent { time = time, functionName = function, intParameter = arg };
 
     static T Data<T>(string name) where T : ScriptableObject, new()
@@ -503,52 +519,18 @@ public static class Prefabs
         return root;
     }
 
-    // A 10 x 10 piece, top at y = 0; the generator scales it to the room (and flips it as ceiling).
-    static GameObject Floor()
-    {
-        GameObject root = LevelPiece(LevelObjectType.Floor);
-        BoxCol(root, new Vector3(10f, 1f, 10f), new Vector3(0f, -0.5f, 0f));
-        return root;
-    }
-
-    // Walls stand up by their 90 degree x rotation: x is the length (one or two pieces), y the
-    // thickness, z the height. Centred at half the room height, 36 covers rooms up to 3 pieces
-    // high (the generator's height) without reaching down to the kill box at y = -10.
-    static GameObject Wall(LevelObjectType type, float length)
+    // A level piece that is a solid box.
+    static GameObject Block(LevelObjectType type, Vector3 size, Vector3 center = default)
     {
         GameObject root = LevelPiece(type);
-        BoxCol(root, new Vector3(length, 1f, 36f));
-        return root;
-    }
-
-    // A raised block on one node.
-    static GameObject RaisedFloor()
-    {
-        GameObject root = LevelPiece(LevelObjectType.RaisedFloor);
-        BoxCol(root, new Vector3(10f, 3f, 10f), new Vector3(0f, 1.5f, 0f));
-        return root;
-    }
-
-    // Unit size: the generator scales it to (room width, 1, 10).
-    static GameObject Bridge()
-    {
-        GameObject root = LevelPiece(LevelObjectType.Bridge);
-        BoxCol(root, new Vector3(1f, 1f, 1f), new Vector3(0f, -0.5f, 0f));
-        return root;
-    }
-
-    static GameObject Platform()
-    {
-        GameObject root = LevelPiece(LevelObjectType.Platform);
-        BoxCol(root, new Vector3(6f, 2f, 6f), new Vector3(0f, 1f, 0f));
+        BoxCol(root, size, center);
         return root;
     }
 
     // A force-field wall: it sounds and flashes when something hits it.
     static GameObject Barrier()
     {
-        GameObject root = LevelPiece(LevelObjectType.Barrier);
-        BoxCol(root, new Vector3(8f, 4f, 1f), new Vector3(0f, 2.05f, 0f));
+        GameObject root = Block(LevelObjectType.Barrier, new Vector3(8f, 4f, 1f), new Vector3(0f, 2.05f, 0f));
         Animator anim = Anim(root, "Idle");
         anim.AddClip("Hit", "ForceFieldHit", 0.3f);
         root.AddComponent<ForceField>().Set("_anim", anim);

@@ -85,8 +85,7 @@ public static class Scene
         Text scoreText = Label("Score", hud, "0", "score");
         Text levelText = Label("Level", hud, "", "level");
         Text timerText = Label("Timer", hud, "0:00:00", "timer");
-        Animator timerAnimator = timerText.gameObject.AddComponent<Animator>();
-        timerAnimator.defaultState = "TimeTextIdle";
+        Animator timerAnimator = Prefabs.Anim(timerText.gameObject, "TimeTextIdle");
         Text findKeyText = Label("FindKey", timerText.transform, "GO TO THE KEY", "findkey");
         findKeyText.enabled = false;
         timerText.gameObject.AddComponent<FindKeyAnimation>().Set("findKeyText", findKeyText);
@@ -362,12 +361,11 @@ public static class Scene
         holder.AddComponent<AudioSource>();
         GunWeapon gun = holder.AddComponent<GunWeapon>();
         GameObject gunObj = Obj("Gun", holder.transform);
-        Animator animator = gunObj.AddComponent<Animator>();
-        animator.defaultState = "GunIdle";
+        Animator animator = Prefabs.Anim(gunObj, "GunIdle");
         // Reload first: after the last shot it plays before the next trigger is taken.
         animator.AddClip("GunReload", "Reload", 1f);
-        animator.AddClip("GunShoot", "Action", 0.25f, Event(0f, "Shoot"));
-        animator.AddClip("GunBurst", "Burst", 0.35f, Event(0f, "Shoot"), Event(0.15f, "ShootGhost"));
+        animator.AddClip("GunShoot", "Action", 0.25f, Prefabs.Event(0f, "Shoot"));
+        animator.AddClip("GunBurst", "Burst", 0.35f, Prefabs.Event(0f, "Shoot"), Prefabs.Event(0.15f, "ShootGhost"));
         gunObj.AddComponent<PistolShot>();
         GameObject model = Obj("GunModel", gunObj.transform);
         // Odd counts fire from the centre out, even counts either side of it; side by side, so a
@@ -387,15 +385,14 @@ public static class Scene
         MeleeWeapon melee = holder.AddComponent<MeleeWeapon>();
         // The bat starts hidden: the gun is the first weapon.
         GameObject batObj = Obj("Bat", holder.transform, false);
-        Animator animator = batObj.AddComponent<Animator>();
-        animator.defaultState = "BatIdle";
+        Animator animator = Prefabs.Anim(batObj, "BatIdle");
         animator.AddClip("BatSwing", "Action", 0.4f,
-            Event(0.05f, "SetColliderActive", 1), Event(0.05f, "SetBatChainLightningActive", 1),
-            Event(0.3f, "SetColliderActive", 0), Event(0.3f, "SetBatChainLightningActive", 0), Event(0.35f, "ShutOffInstagib"));
+            Prefabs.Event(0.05f, "SetColliderActive", 1), Prefabs.Event(0.05f, "SetBatChainLightningActive", 1),
+            Prefabs.Event(0.3f, "SetColliderActive", 0), Prefabs.Event(0.3f, "SetBatChainLightningActive", 0), Prefabs.Event(0.35f, "ShutOffInstagib"));
         animator.AddClip("BatDoubleStrike", "Action2", 0.6f,
-            Event(0.05f, "SetColliderActive", 1), Event(0.05f, "SetBatChainLightningActive", 1),
-            Event(0.25f, "SetColliderActive", 0), Event(0.3f, "SetColliderActive", 1),
-            Event(0.5f, "SetColliderActive", 0), Event(0.5f, "SetBatChainLightningActive", 0), Event(0.55f, "ShutOffInstagib"));
+            Prefabs.Event(0.05f, "SetColliderActive", 1), Prefabs.Event(0.05f, "SetBatChainLightningActive", 1),
+            Prefabs.Event(0.25f, "SetColliderActive", 0), Prefabs.Event(0.3f, "SetColliderActive", 1),
+            Prefabs.Event(0.5f, "SetColliderActive", 0), Prefabs.Event(0.5f, "SetBatChainLightningActive", 0), Prefabs.Event(0.55f, "ShutOffInstagib"));
         GameObject model = Obj("BatModel", batObj.transform);
 
         // The bat's capsule lies along the view (its local up turned forward), in front of the player.
@@ -434,9 +431,6 @@ public static class Scene
         }
         return emitters;
     }
-
-    static AnimationEvent Event(float time, string function, int parameter = 0) =>
-        new AnimationEvent { time = time, functionName = function, intParameter = parameter };
 
     // ---- data ----
 

@@ -108,11 +108,14 @@ namespace UnityEngine
         static void Wake(GameObject go)
         {
             foreach (MonoBehaviour mb in Behaviours(go))
-            {
-                if (mb.destroyed || !go.activeInHierarchy) continue;
-                if (!mb.awoken) { mb.awoken = true; Call(mb, "Awake"); }
-                if (mb.enabledValue && !mb.onEnableCalled && go.activeInHierarchy) { mb.onEnableCalled = true; Call(mb, "OnEnable"); }
-            }
+                if (!mb.destroyed && go.activeInHierarchy) WakeBehaviour(mb);
+        }
+
+        /// <summary>Awake once, then OnEnable if enabled; the object is active in the scene.</summary>
+        static void WakeBehaviour(MonoBehaviour mb)
+        {
+            if (!mb.awoken) { mb.awoken = true; Call(mb, "Awake"); }
+            if (mb.enabledValue && !mb.onEnableCalled && mb.gameObject.activeInHierarchy) { mb.onEnableCalled = true; Call(mb, "OnEnable"); }
         }
 
         static void TryStart(MonoBehaviour mb)
@@ -165,9 +168,7 @@ namespace UnityEngine
         internal static void ComponentAdded(Component c)
         {
             if (suspended > 0 || !(c is MonoBehaviour mb) || !c.gameObject.InScene || !c.gameObject.activeInHierarchy) return;
-            mb.awoken = true;
-            Call(mb, "Awake");
-            if (mb.enabledValue && !mb.onEnableCalled) { mb.onEnableCalled = true; Call(mb, "OnEnable"); }
+            WakeBehaviour(mb);
         }
 
         internal static void EnabledChanged(Behaviour b)
@@ -246,15 +247,6 @@ namespace UnityEngine
                 : new[] { value ?? (m.GetParameters()[0].ParameterType.IsValueType ? Activator.CreateInstance(m.GetParameters()[0].ParameterType) : null) };
             try { return m.Invoke(target, args); }
             catch (TargetInvocationException e) { Report(e.InnerException ?? e); return null; }
-        }
-
-        /// <summary>Stand-in only: sends a message with an argument of any type (used by physics).</summary>
-        internal static void CallWith(Component target, string name, object arg)
-        {
-            MethodInfo m = Find(target.GetType(), name, true);
-            if (m == null) return;
-            try { m.Invoke(target, new[] { arg }); }
-            catch (TargetInvocationException e) { Report(e.InnerException ?? e); }
         }
 
         static void Report(Exception e)
@@ -396,7 +388,8 @@ namespace UnityEngine
                     if (Serialised(f)) f.SetValue(to, Copy(f.GetValue(from), map));
         }
 
-        static bool Serialised(FieldInfo f)
+        /// <summary>Whether Unity's serialiser keeps the field (for stand-in types: every field not marked [NonSerialized]).</summary>
+        internal static bool Serialised(FieldInfo f)
         {
             if (f.IsNotSerialized || f.IsInitOnly || f.IsLiteral) return false;
             if (f.DeclaringType.Assembly == StubAssembly) return true;

@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Text.Json;
@@ -173,12 +174,9 @@ namespace UnityEngine
             }
         }
 
-        private static IEnumerable<FieldInfo> Fields(Type type)
-        {
-            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-            foreach (FieldInfo f in type.GetFields(flags))
-                if ((f.Attributes & FieldAttributes.NotSerialized) == 0 && (f.IsPublic || f.IsDefined(typeof(SerializeField)))) yield return f;
-        }
+        // The fields Unity's serialiser keeps, as Instantiate copies them.
+        private static IEnumerable<FieldInfo> Fields(Type type) =>
+            type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Where(Engine.Serialised);
 
         private static void Write(StringBuilder sb, object value)
         {

@@ -110,28 +110,17 @@ namespace UnityEngine
         public Collider collider { get; internal set; }
         public GameObject gameObject => collider.gameObject;
         public Transform transform => collider.transform;
-        public Rigidbody rigidbody => collider.attachedRigidbody;
     }
 
     public class ControllerColliderHit
     {
-        public CharacterController controller { get; internal set; }
-        public Collider collider { get; internal set; }
         public Vector3 point { get; internal set; }
-        public Vector3 normal { get; internal set; }
-        public Vector3 moveDirection { get; internal set; }
-        public GameObject gameObject => collider.gameObject;
-        public Transform transform => collider.transform;
-        public Rigidbody rigidbody => collider.attachedRigidbody;
     }
 
     public struct RaycastHit
     {
         public Vector3 point { get; internal set; }
-        public Vector3 normal { get; internal set; }
-        public float distance { get; internal set; }
         public Collider collider { get; internal set; }
-        public Transform transform => collider == null ? null : collider.transform;
     }
 
     public static partial class Physics
@@ -244,7 +233,7 @@ namespace UnityEngine
         static void SendTo(GameObject go, string message, object arg)
         {
             foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
-                if (!mb.destroyed) Engine.CallWith(mb, message, arg);
+                if (!mb.destroyed) Engine.Call(mb, message, arg);
         }
 
         /// <summary>How far the box (lo, hi) may go along one axis (d, signed) before it meets a solid
@@ -324,7 +313,7 @@ namespace UnityEngine
             Vector3 lo = box.min, hi = box.max, offset = Vector3.zero;
             List<Entry> near = Near(all, lo, hi, motion);
             var flags = CollisionFlags.None;
-            var hits = new List<(Collider c, int axis, float d)>();
+            var hits = new List<Collider>();
             foreach (int k in Order)
             {
                 if (motion[k] == 0) continue;
@@ -333,20 +322,13 @@ namespace UnityEngine
                 offset[k] = d;
                 if (hit == null) continue;
                 flags |= k != 1 ? CollisionFlags.Sides : motion.y < 0 ? CollisionFlags.Below : CollisionFlags.Above;
-                hits.Add((hit, k, motion[k]));
+                hits.Add(hit);
             }
             cc.transform.position += offset;
             cc.isGrounded = (flags & CollisionFlags.Below) != 0;
             cc.velocity = Time.deltaTime > 0 ? offset / Time.deltaTime : Vector3.zero;
-            foreach (var (c, k, d) in hits)
-            {
-                var info = new ControllerColliderHit
-                {
-                    controller = cc, collider = c, point = c.bounds.ClosestPoint(box.center + offset),
-                    normal = Axis(Vector3.zero, k, d < 0 ? 1 : -1), moveDirection = motion.normalized
-                };
-                SendTo(cc.gameObject, "OnControllerColliderHit", info);
-            }
+            foreach (Collider c in hits)
+                SendTo(cc.gameObject, "OnControllerColliderHit", new ControllerColliderHit { point = c.bounds.ClosestPoint(box.center + offset) });
             return flags;
         }
 
@@ -370,7 +352,6 @@ namespace UnityEngine
             foreach (Entry e in Entries(false, false, layerMask))
             {
                 float enter = float.NegativeInfinity, exit = float.PositiveInfinity;
-                int face = 0;
                 bool miss = false;
                 for (int k = 0; k < 3 && !miss; k++)
                 {
@@ -378,18 +359,14 @@ namespace UnityEngine
                     if (Math.Abs(dir) < 1e-8f) { miss = o < lo || o > hi; continue; }
                     float t1 = (lo - o) / dir, t2 = (hi - o) / dir;
                     if (t1 > t2) (t1, t2) = (t2, t1);
-                    if (t1 > enter) { enter = t1; face = k; }
+                    enter = Math.Max(enter, t1);
                     exit = Math.Min(exit, t2);
                     miss = enter > exit;
                 }
                 if (miss || enter < 0 || enter > best) continue;
                 best = enter;
                 found = true;
-                hit = new RaycastHit
-                {
-                    collider = e.c, distance = enter, point = ray.GetPoint(enter),
-                    normal = Axis(Vector3.zero, face, ray.direction[face] > 0 ? -1 : 1)
-                };
+                hit = new RaycastHit { collider = e.c, point = ray.GetPoint(enter) };
             }
             return found;
         }
