@@ -92,7 +92,7 @@ public class BoxItemTests
     {
         Play.StartRound();
         Box keyBox = Object.FindObjectsOfType<Box>().Single(b => (ItemType)Inspector.Get(b, "assignedItem") == ItemType.Key);
-        keyBox.transform.position = Six.Ahead(5f);
+        keyBox.transform.position = Play.Ahead(5f);
         Play.Do("hold Action 0.6\nwait 0.1");
         GameObject key = Items(ItemType.Key).Single();
         Assert.True(Shown("arrow") && Shown("keyicon") && !Shown("exit"));

@@ -7,13 +7,6 @@ public class PhysicsTests
 {
     static Box[] TutorialBoxes() => Object.FindObjectsOfType<Box>().Where(b => !b.isBroken).ToArray();
 
-    static Vector3 InFrontOfPlayer(float distance, float height)
-    {
-        Transform player = PlayerMovement.Instance.transform;
-        Vector3 p = player.position + player.forward * distance;
-        return new Vector3(p.x, height, p.z);
-    }
-
     [Fact]
     public void ABombDamagesTheBoxInRangeAndNotTheOneOutOfRange()
     {
@@ -37,7 +30,7 @@ public class PhysicsTests
     {
         Play.StartRound();
         Box box = TutorialBoxes()[0];
-        box.transform.position = InFrontOfPlayer(6f, 1f);
+        box.transform.position = Play.Ahead(6f);
         Engine.Run(0.5f);
         double score = PlayerStats.Instance.statData.score;
         Play.Do("hold Action 2");
@@ -50,7 +43,7 @@ public class PhysicsTests
     {
         Play.StartRound();
         GameObject cash = PoolManager.Instance.GetPooledItemByType(ItemType.Cash);
-        cash.transform.position = InFrontOfPlayer(4f, 1f);
+        cash.transform.position = Play.Ahead(4f);
         cash.SetActive(true);
         cash.GetComponentInChildren<Item>().SetCashAmountItem();
         int before = PlayerStats.Instance.statData.cash;

@@ -40,12 +40,28 @@ public static class Play
 
     public static bool Shown(string button) => Scene.Buttons[button].obj.activeInHierarchy;
 
-    /// <summary>Loads, waits for the title's play button and clicks it.</summary>
-    public static void StartRound(bool mobile = false)
+    /// <summary>Loads, seeds the rolls if asked, waits for the title's play button and clicks it.</summary>
+    public static void StartRound(bool mobile = false, int? seed = null)
     {
         Load(mobile);
+        if (seed != null) UnityEngine.Random.InitState(seed.Value);
         Assert.True(Until(() => Shown(mobile ? "mobileplay" : "play")));
         Do(mobile ? "click mobileplay" : "click play");
         Engine.Run(0.2f);
+    }
+
+    /// <summary>Puts the player at the position, facing +z, as a respawn does.</summary>
+    public static void Teleport(Vector3 position)
+    {
+        PlayerMovement.Instance.CC.enabled = false;
+        PlayerMovement.Instance.transform.SetPositionAndRotation(position, Quaternion.identity);
+        PlayerMovement.Instance.CC.enabled = true;
+    }
+
+    /// <summary>The point the given distance ahead of the player, one unit above the floor.</summary>
+    public static Vector3 Ahead(float distance)
+    {
+        Transform player = PlayerMovement.Instance.transform;
+        return new Vector3(player.position.x, 1f, player.position.z) + player.forward * distance;
     }
 }

@@ -109,7 +109,7 @@ public class PlayerWeaponTests
 
         box.gameObject.SetActive(false);
         GameObject enemyObj = PoolManager.Instance.GetPooledEnemyByType(EnemyType.Gold);
-        enemyObj.transform.position = Six.Ahead(3f) - Vector3.up;
+        enemyObj.transform.position = Play.Ahead(3f) - Vector3.up;
         enemyObj.SetActive(true);
         Enemy enemy = enemyObj.GetComponent<Enemy>();
         Play.Do("wait 0.1\npress Action\nwait 0.1");
@@ -124,18 +124,11 @@ public class PlayerWeaponTests
 /// <summary>Helpers for issue 6's tests.</summary>
 public static class Six
 {
-    /// <summary>The point the given distance ahead of the player, one unit above the floor.</summary>
-    public static Vector3 Ahead(float distance)
-    {
-        Transform player = PlayerMovement.Instance.transform;
-        return new Vector3(player.position.x, 1f, player.position.z) + player.forward * distance;
-    }
-
     /// <summary>A box out of its pool, on the floor the given distance ahead of the player.</summary>
     public static Box Spawn(BoxType type, float distance)
     {
         GameObject box = PoolManager.Instance.GetPooledBoxByType(type);
-        box.transform.position = Ahead(distance);
+        box.transform.position = Play.Ahead(distance);
         box.SetActive(true);
         return box.GetComponent<Box>();
     }

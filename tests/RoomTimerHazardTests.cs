@@ -21,19 +21,8 @@ public class RoomTimerHazardTests
 
     static void StartRound(int seed, float timer = 0f)
     {
-        Play.Load();
-        Random.InitState(seed);
-        Assert.True(Play.Until(() => Play.Shown("play")));
-        Play.Do("click play\nwait 0.2");
+        Play.StartRound(seed: seed);
         if (timer > 0) Stats.StartLevelTimer(timer); // as entering a standard room does
-    }
-
-    static void Teleport(Vector3 position)
-    {
-        PlayerMovement.Instance.CC.enabled = false;
-        Player.position = position;
-        Player.eulerAngles = Vector3.zero;
-        PlayerMovement.Instance.CC.enabled = true;
     }
 
     static GameObject Spawn(GameObject pooled, Vector3 position)
@@ -47,7 +36,7 @@ public class RoomTimerHazardTests
     static void TakeKey()
     {
         Box key = Levels[0].GetComponentsInChildren<Box>().Single(IsKey);
-        Teleport(key.transform.position + new Vector3(0, 0.1f, -4));
+        Play.Teleport(key.transform.position + new Vector3(0, 0.1f, -4));
         for (int i = 0; i < 10 && !key.isBroken; i++) Play.Do("press Action\nwait 0.3");
         Play.Do("move 0 1 0.5");
     }
@@ -55,7 +44,7 @@ public class RoomTimerHazardTests
     // From 14 units before the room's hallway, walks forward for the given seconds.
     static void WalkToHallway(float seconds)
     {
-        Teleport(Levels[0].outHallway.transform.position + new Vector3(0, 1.1f, -14));
+        Play.Teleport(Levels[0].outHallway.transform.position + new Vector3(0, 1.1f, -14));
         Play.Do("move 0 1 " + seconds);
     }
 
@@ -236,7 +225,7 @@ public class RoomTimerHazardTests
         Play.Do("wait 1");
         Assert.False(bomb.activeSelf);
 
-        Teleport(new Vector3(-30, 1, 30)); // off the room's floor
+        Play.Teleport(new Vector3(-30, 1, 30)); // off the room's floor
         Assert.True(Play.Until(() => Vector3.Distance(Player.position, new Vector3(5, 1, 5)) < 2.5f, 3));
     }
 

@@ -11,26 +11,11 @@ public class ShopUpgradeTests
     static PlayerStats Stats => PlayerStats.Instance;
     static Transform Player => PlayerMovement.Instance.transform;
 
-    static void Start(int seed = 3)
-    {
-        Play.Load();
-        Random.InitState(seed);
-        Assert.True(Play.Until(() => Play.Shown("play")));
-        Play.Do("click play\nwait 0.2");
-    }
-
-    static void Teleport(Vector3 position)
-    {
-        PlayerMovement.Instance.CC.enabled = false;
-        Player.SetPositionAndRotation(position, Quaternion.identity);
-        PlayerMovement.Instance.CC.enabled = true;
-    }
-
     /// <summary>Puts the player in the shop room 8 units short of a display spot and walks into it.</summary>
     static string WalkInto(int slot)
     {
         Vector3 spot = ShopDisplay.Instance.itemDisplayPositions[slot].position;
-        Teleport(new Vector3(spot.x, 1f, spot.z - 8f));
+        Play.Teleport(new Vector3(spot.x, 1f, spot.z - 8f));
         return Play.Do("move 0 1 0.6\nstatus");
     }
 
@@ -46,7 +31,7 @@ public class ShopUpgradeTests
     {
         Box box = PoolManager.Instance.GetPooledBoxByType(type).GetComponent<Box>();
         box.gameObject.SetActive(true);
-        Vector3 at = Player.position + Player.forward * distance;
+        Vector3 at = Play.Ahead(distance);
         // A box is 2 units across times its scale.
         box.transform.position = new Vector3(at.x, box.transform.localScale.y, at.z);
         return box;
@@ -55,7 +40,7 @@ public class ShopUpgradeTests
     [Fact]
     public void TheShopShowsThreeUpgradesAndBuySellsTheOneStoodAt()
     {
-        Start();
+        Play.StartRound(seed: 3);
         Assert.Equal(3, Store.storeItemTypes.Distinct().Count());
         for (int i = 0; i < 3; i++)
             Assert.Contains(PoolManager.Instance.storePools[(int)Store.storeItemTypes[i]].value.pool.Cast<Transform>(),
@@ -80,7 +65,7 @@ public class ShopUpgradeTests
     [Fact]
     public void BoughtUpgradesTakeEffectInPlay()
     {
-        Start();
+        Play.StartRound(seed: 3);
         Store.AssignItemsToStore(U.Armor, U.AmmoClip, U.MoveSpeed);
         Stats.AddPlayerCash(300);
         WalkInto(0);
@@ -96,7 +81,7 @@ public class ShopUpgradeTests
         Assert.DoesNotContain("armor3", Play.Do("status"));
         // The clip holds seven shots; the faster player walks 11 units a second.
         Vector3 start = ShopDisplay.Instance.itemDisplayPositions[0].position - new Vector3(0f, 0f, 8f);
-        Teleport(start);
+        Play.Teleport(start);
         Assert.Equal(7, Upgrades.ammo);
         Play.Do("move 1 0 1");
         Assert.Equal(start.x + 11f, Player.position.x, 1);
@@ -105,7 +90,7 @@ public class ShopUpgradeTests
     [Fact]
     public void PricesFollowTheLevelAndACappedUpgradeIsMaxedOut()
     {
-        Start();
+        Play.StartRound(seed: 3);
         Store.AssignItemsToStore(U.BurstFire, U.MoveSpeed, U.Armor);
         Level(U.BurstFire, 1);
         Level(U.MoveSpeed, 2);
@@ -128,7 +113,7 @@ public class ShopUpgradeTests
     [Fact]
     public void TooLittleCashTakesTheRewardedAdPath()
     {
-        Start();
+        Play.StartRound(seed: 3);
         Store.AssignItemsToStore(U.PowerShot, U.Magnet, U.Armor);
         Stats.RemovePlayerCash(500);
         Assert.Contains("adhint:", WalkInto(0));
@@ -148,7 +133,7 @@ public class ShopUpgradeTests
     [Fact]
     public void ACappedTypeDropsOutAndThreeMeleeAndThreeGunUpgradesCloseThePools()
     {
-        Start();
+        Play.StartRound(seed: 3);
         Store.AssignItemsToStore(U.BurstFire, U.PowerShot, U.Armor);
         Stats.AddPlayerCash(10000);
         Level(U.BurstFire, 2);
@@ -184,7 +169,7 @@ public class ShopUpgradeTests
     [Fact]
     public void ActionSpeedMaxDamageAndMagnetReachTheWeaponsAndTheMagnet()
     {
-        Start();
+        Play.StartRound(seed: 3);
         Upgrades.AddUpgrade(U.ActionSpeed);
         Upgrades.AddUpgrade(U.MaxDamage);
         Box box = BoxAhead(BoxType.LargeMetal, 8f);
@@ -211,7 +196,7 @@ public class ShopUpgradeTests
     [Fact]
     public void HomeRunEnergizeAndDoubleStrikeChangeTheSwing()
     {
-        Start();
+        Play.StartRound(seed: 3);
         Play.Do("press SwitchWeapon\nwait 0.5");
         foreach (U type in new[] { U.DoubleStrike, U.Homerun, U.Energize })
             Upgrades.AddUpgrade(type);
@@ -239,7 +224,7 @@ public class ShopUpgradeTests
     [Fact]
     public void InstagibComboKingAndBaseballsHitWithTheBat()
     {
-        Start();
+        Play.StartRound(seed: 3);
         Play.Do("press SwitchWeapon\nwait 0.5");
         Level(U.Instagib, 3);
         Upgrades.AddUpgrade(U.ComboKing);
@@ -265,7 +250,7 @@ public class ShopUpgradeTests
     [Fact]
     public void BurstFirePowerShotAndBouncingChangeTheShot()
     {
-        Start();
+        Play.StartRound(seed: 3);
         foreach (U type in new[] { U.BurstFire, U.PowerShot, U.BouncingBullets })
             Upgrades.AddUpgrade(type);
         Box box = BoxAhead(BoxType.LargeMetal, 8f);
@@ -283,7 +268,7 @@ public class ShopUpgradeTests
     [Fact]
     public void MeteorSuperchargeAndStickyGrenadesAddToTheShot()
     {
-        Start();
+        Play.StartRound(seed: 3);
         foreach (U type in new[] { U.MeteorBullets, U.SuperCharge, U.StickyGrenades })
             Upgrades.AddUpgrade(type);
         Box box = BoxAhead(BoxType.LargeMetal, 8f);
