@@ -33,7 +33,7 @@ public class RoomTimerHazardTests
     }
 
     // Shoots the room's key box from in front of it and walks into the key.
-    static void TakeKey()
+    internal static void TakeKey()
     {
         Box key = Levels[0].GetComponentsInChildren<Box>().Single(IsKey);
         Play.Teleport(key.transform.position + new Vector3(0, 0.1f, -4));
@@ -42,7 +42,7 @@ public class RoomTimerHazardTests
     }
 
     // From 14 units before the room's hallway, walks forward for the given seconds.
-    static void WalkToHallway(float seconds)
+    internal static void WalkToHallway(float seconds)
     {
         Play.Teleport(Levels[0].outHallway.transform.position + new Vector3(0, 1.1f, -14));
         Play.Do("move 0 1 " + seconds);

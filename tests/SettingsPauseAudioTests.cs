@@ -123,6 +123,16 @@ public class SettingsPauseAudioTests
         Assert.True(GameManager.Instance.IsPlaying);
         Assert.True(tutorial == null);
         Assert.NotNull(Room(l => l.name == "level0"));
+
+        // From the shop, where the hallway has paused the timer, the new round's boxes still break.
+        RoomTimerHazardTests.TakeKey();
+        RoomTimerHazardTests.WalkToHallway(3);
+        Assert.True(PlayerStats.Instance.isTimerPaused);
+        Play.Do("key Escape\nclick pauserestart\nclick confirm");
+        Assert.True(Play.Until(() => Play.Shown("play")));
+        Play.Do("click play\nwait 0.2");
+        RoomTimerHazardTests.TakeKey();
+        Assert.Contains("itemmessage: KEY FOUND! GO TO THE EXIT", Play.Do("status"));
     }
 
     [Fact]
