@@ -86,6 +86,12 @@ public static class Scene
         Text levelText = Label("Level", hud, "", "level");
         Text timerText = Label("Timer", hud, "0:00:00", "timer");
         Animator timerAnimator = Prefabs.Anim(timerText.gameObject, "TimeTextIdle");
+        // Off until a standard room's timer starts; its intro shows "GO TO THE KEY" through its
+        // events, then it rests in TimeTextIdle.
+        timerAnimator.enabled = false;
+        timerAnimator.entryState = "TimeTextIntro";
+        timerAnimator.AddClip("TimeTextIntro", null, 3f,
+            Prefabs.Event(0f, "FindKeyTextAnimation", 1), Prefabs.Event(3f, "FindKeyTextAnimation", 0));
         Text findKeyText = Label("FindKey", timerText.transform, "GO TO THE KEY", "findkey");
         findKeyText.enabled = false;
         timerText.gameObject.AddComponent<FindKeyAnimation>().Set("findKeyText", findKeyText);

@@ -2,7 +2,8 @@
 // parameters; each clip the scene adds (AddClip) is entered from the default state when its trigger
 // is set or its bool turns true, plays for its length over the "Speed" float, sends its animation
 // events by name to its GameObject, then returns to the default state, whose own clip, if it has
-// one, loops.
+// one, loops. An entry clip, if the scene names one, plays when the animator first runs and after
+// Rebind, before it rests in the default state.
 using System;
 using System.Collections.Generic;
 
@@ -35,8 +36,10 @@ namespace UnityEngine
             public AnimationEvent[] events;
         }
 
-        // Stub-only: the state the animator rests in, and the clips it can enter from there.
+        // Stub-only: the state the animator rests in, the clip it starts with, and the clips it can
+        // enter from there.
         public string defaultState = "";
+        public string entryState = "";
         [SerializeField] private List<Clip> clips = new List<Clip>();
 
         [NonSerialized] private Dictionary<string, float> floats = new Dictionary<string, float>();
@@ -45,6 +48,7 @@ namespace UnityEngine
         [NonSerialized] private List<string> pending = new List<string>();
         [NonSerialized] private Clip playing;
         [NonSerialized] private float playTime;
+        [NonSerialized] private bool started;
 
         public void AddClip(string state, string parameter, float length, params AnimationEvent[] events)
         {
@@ -75,11 +79,10 @@ namespace UnityEngine
             return new AnimatorStateInfo(playing != null ? playing.state : defaultState);
         }
 
-        /// <summary>Back to the default state with every parameter cleared.</summary>
+        /// <summary>Back to the entry clip, or the default state, with every parameter cleared.</summary>
         public void Rebind()
         {
-            playing = null;
-            playTime = 0f;
+            Enter();
             floats.Clear();
             bools.Clear();
             pending.Clear();
@@ -93,8 +96,16 @@ namespace UnityEngine
             pending.Clear();
         }
 
+        private void Enter()
+        {
+            started = true;
+            playing = clips.Find(c => c.state == entryState);
+            playTime = 0f;
+        }
+
         internal override void EngineFrame()
         {
+            if (!started) Enter();
             if (playing == null || playing.state == defaultState)
             {
                 foreach (Clip clip in clips)

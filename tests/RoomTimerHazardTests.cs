@@ -84,6 +84,11 @@ public class RoomTimerHazardTests
         WalkToHallway(3); // the shop's door is open from the start
         Assert.False(Stats.isTimerPaused);
         Assert.InRange(Stats.statData.remainingTime, 113f, 115f); // 120 - 5 x level 1
+        var findKey = (UnityEngine.UI.Text)Scene.Hud["findkey"];
+        Assert.True(findKey.enabled); // the timer text's intro
+        Play.Do("wait 3");
+        Assert.False(findKey.enabled);
+        Assert.InRange(Stats.statData.remainingTime, 110f, 112f);
         Assert.True(Play.Until(() => shop == null));
         Assert.Same(next, Levels[0]);
     }
