@@ -635,7 +635,7 @@ public static class Prefabs
         EnemyTypeData data = Data<EnemyTypeData>(type + "EnemyData");
         data.enemyType = type;
         data.bulletType = BulletType.None;
-        data.dropItemType = ItemType.Cash;
+        data.dropItemType = ItemType.SuperCash; // the cash drop that Enemy.GenerateItem prices
         data.comboTime = 2f;
         data.impactForce = 10f;
         data.minWait = 1;

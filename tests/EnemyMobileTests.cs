@@ -73,9 +73,13 @@ public class EnemyMobileTests
         Play.Do("look -22.5 0\nhold Action 1.5"); // face it and fire
         Assert.True(blue.IsDead);
         Assert.Equal(score + 150, PlayerStats.Instance.statData.score);
-        Assert.Single(Drops(ItemType.Cash, blue));
+        Item drop = Drops(ItemType.SuperCash, blue).Single();
         Assert.True(Play.Until(() => !blue.gameObject.activeSelf, 1f)); // its death clip's event
         Assert.Same(PoolManager.Instance.enemyPools[1].value.pool, blue.transform.parent);
+        int cash = PlayerStats.Instance.statData.cash;
+        Play.Do("move 0 1 2"); // into its drop
+        Assert.False(drop.gameObject.activeInHierarchy);
+        Assert.True(PlayerStats.Instance.statData.cash >= cash + 1000); // super cash pays 1000 or 2500
     }
 
     [Fact]
@@ -194,7 +198,7 @@ public class EnemyMobileTests
         first.OnAttackedHandler(99f);
         Assert.Equal(score + 150, PlayerStats.Instance.statData.score);
         Assert.True(PlayerStats.Instance.statUI.comboObject.activeSelf);
-        Assert.Single(Drops(ItemType.Cash, first));
+        Assert.Single(Drops(ItemType.SuperCash, first));
         Assert.Equal(3, Enemies().Length);
         Assert.True(Play.Until(() => Enemies().Length == 2, 1.1f));
         Assert.True(Play.Until(() => Enemies().Length == 3, 0.6f)); // its slot is free again
