@@ -100,6 +100,7 @@ public static class Program
                 PlayerMovement.Instance.MobileLook(new Vector2(F(w[2]), F(w[3])));
                 Engine.Step();
                 PlayerMovement.Instance.MobileLook(Vector2.zero);
+                Engine.Step(); // the lift, so that the next drag starts afresh
                 return true;
         }
         return false;

@@ -238,10 +238,13 @@ public class EnemyMobileTests
     {
         Round(true);
         Transform player = PlayerMovement.Instance.transform;
-        Play.Do("touch look 5 0\ntouch look 10 0"); // one drag: 5, then 5 more
-        Assert.Equal(65f, player.eulerAngles.y, 3);
-        Play.Do("wait 0.1\ntouch look 3 0"); // released, then a new drag
-        Assert.Equal(71f, player.eulerAngles.y, 3);
+        Play.Do("touch look 5 0\ntouch look 10 0"); // two drags, each lifted: 5, then 10
+        Assert.Equal(75f, player.eulerAngles.y, 3);
+        PlayerMovement.Instance.MobileLook(new Vector2(10, 0)); // one drag over two frames: 10, then 3 more
+        Engine.Step();
+        PlayerMovement.Instance.MobileLook(new Vector2(13, 0));
+        Engine.Step();
+        Assert.Equal(101f, player.eulerAngles.y, 3);
         Play.Do("touch look 3 60"); // the pitch stops at its clamp
         Assert.Equal(280f, Camera.main.transform.localEulerAngles.x, 3);
     }
