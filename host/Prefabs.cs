@@ -767,7 +767,7 @@ public static class Prefabs
     #region Drop tables
 
     // Every list has one drop per rarity, Frequent to Legendary, so every roll uses the same
-    // weights and total (ItemManager caches its total weight). None is no drop.
+    // weights. None is no drop.
     static ItemManager.DropList[] DropTables()
     {
         const ItemType N = ItemType.None, C = ItemType.Cash, B = ItemType.Bomb, F = ItemType.Frenzy,

@@ -207,7 +207,9 @@ public class AudioManager : GameAssets
     public void PlayCountDownSFX(int index, string mixerGroup = "SOUND", bool loop = false,
     int priority = 128, float volume = 1, float pitch = 1)
     {
-        AudioSource source = SetMixerGroup(PooledSoundAudio(), mixerGroup);
+        AudioSource source = PooledSoundAudio();
+        if (!source) { return; }
+        SetMixerGroup(source, mixerGroup);
         source.clip = VO_countDownClips[index];
         source.mute = isMute;
         source.loop = loop;
@@ -328,7 +330,10 @@ public class AudioManager : GameAssets
 
         // An empty array plays nothing and takes no pooled source.
         if (clips.Length < 1) { return; }
-        AudioSource source = SetMixerGroup(PooledSoundAudio(), mixerGroup);
+        // With every source busy and no pool growth allowed, the effect is skipped.
+        AudioSource source = PooledSoundAudio();
+        if (!source) { return; }
+        SetMixerGroup(source, mixerGroup);
         // Picks a random clip; with 3 clips the index is 0, 1 or 2 if the upper bound is
         // exclusive.
         int random = RandomIntRange(0, clips.Length);

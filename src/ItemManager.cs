@@ -59,11 +59,11 @@ public class ItemManager : GameAssets
             return GenerateCashAmountByRarity(rarity);
         }
 
-        // Clearing only when more than one weight is present means a single leftover entry stays
-        // and is counted again with the new weights.
-        if (itemWeights.Count > 1)
+        // The previous roll's weights and cached total are cleared, so they are not counted
+        // again with the new weights.
+        if (itemWeights.Count > 0)
         {
-            itemWeights.Clear();
+            Reset();
         }
         // Add weights of drops into List for random calculation
         foreach (int value in weightAmounts)
@@ -102,9 +102,9 @@ public class ItemManager : GameAssets
             return ItemType.None;
         }
 
-        if (itemWeights.Count > 1)
+        if (itemWeights.Count > 0)
         {
-            itemWeights.Clear();
+            Reset();
         }
 
         foreach (Drop drop in dropTable.list)
@@ -121,8 +121,8 @@ public class ItemManager : GameAssets
             throw new System.Exception("Item generation failed! Item weights not generated");
         }
 
-        // An index past the list end is possible when stale weights remain in itemWeights, which
-        // the check below guards against.
+        // An index past the list end would mean the weights do not match the table, which the
+        // check below guards against.
         int finalIndex = GetRandomIndexByWeight();
         if (finalIndex > dropTable.list.Count - 1)
         {
@@ -163,8 +163,8 @@ public class ItemManager : GameAssets
         return Rarity.None;
     }
     /// <summary>
-    /// The total is computed once and cached until Reset, so later changes to itemWeights do not
-    /// update it.
+    /// The total is computed once and cached until Reset, which each roll calls before it fills
+    /// itemWeights.
     /// </summary>
     private void Initialize()
     {
@@ -185,17 +185,17 @@ public class ItemManager : GameAssets
 
         for (int i = 0; i < itemWeights.Count; i++)
         {
-            // The comparison is inclusive, so a zero weight can still be chosen when the remaining
-            // roll is zero.
-            if (itemWeights[i] >= randomIndex)
+            // The comparison is exclusive, so each index takes exactly its weight's share of the
+            // rolls and a zero weight is never chosen.
+            if (itemWeights[i] > randomIndex)
             {
                 return i;
             }
             randomIndex -= itemWeights[i];
         }
 
-        // If no weight absorbs the roll (for example when the cached total exceeds the current
-        // weights), the roll is retried recursively, which does not end if every weight is zero.
+        // If no weight absorbs the roll, the roll is retried recursively, which does not end if
+        // every weight is zero.
         return GetRandomIndexByWeight();
     }
 

@@ -145,6 +145,7 @@ public class ItemPop : GameAssets
     public void SetItemPopActive(Color color, bool active = true)
     {
         wait = false;
+        fadeOut = false;
 
         fadeTimer = 0f;
         waitTimer = 0f;
@@ -167,7 +168,6 @@ public class ItemPop : GameAssets
         {
             // Clearing the reference stops the text from showing the previous item's message.
             popEvent.StringReference = null;
-            fadeOut = false;
         }
 
         fade = active;

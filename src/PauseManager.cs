@@ -99,8 +99,8 @@ public class PauseManager : GameAssets
 
         IsPaused = !IsPaused;
         // A time scale of zero freezes scaled time, so the close button countdown must use
-        // unscaled time.
-        Time.timeScale = IsPaused ? 0 : 1;
+        // unscaled time. Resuming restores it in CommercialBreakComplete, after the ad.
+        if (IsPaused) Time.timeScale = 0;
         if (IsPaused)
         {
             PokiUnitySDK.Instance.gameplayStop();
@@ -128,6 +128,7 @@ public class PauseManager : GameAssets
     public void CommercialBreakComplete()
     {
         Debug.LogWarning("Commercial Completed");
+        Time.timeScale = 1;
         OpenPauseWindow(false);
         PokiUnitySDK.Instance.gameplayStart();
     }

@@ -128,6 +128,7 @@ public class PlayerStats : GameAssets, IRespawnable
     {
         // Stops the running timer coroutine so a reset cannot trigger the time-out event.
         StopAllCoroutines();
+        timerActive = false;
         SetTimerPause(false);
 
         totalScore = 0;

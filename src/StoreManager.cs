@@ -58,7 +58,7 @@ public class StoreManager : GameAssets
     /// </summary>
     [SerializeField] private List<int> itemWeights = new List<int>();
     /// <summary>
-    /// Guards the one-time sum of itemWeights into _totalWeight.
+    /// Guards the sum of itemWeights into _totalWeight until the next randomized assignment.
     /// </summary>
     [System.NonSerialized] private bool isInitialized = false;
     #endregion
@@ -556,8 +556,7 @@ public class StoreManager : GameAssets
         }
     }
     /// <summary>
-    /// _totalWeight is computed only once. Later weight changes don't update it, so rolls still use
-    /// the original total.
+    /// _totalWeight is computed once per randomized assignment, which clears isInitialized first.
     /// </summary>
     private void Initialize()
     {
@@ -708,8 +707,8 @@ public class StoreManager : GameAssets
 
     /// <summary>
     /// Weighted roll: walks the weights, subtracting each from value until one covers it. For
-    /// example, weights {5,0,3} with value 7: index 0 fails (5 &lt; 7), value becomes 2, index 1 is
-    /// skipped for being 0, and index 2 is picked (3 &gt;= 2). When nothing is picked it recurses
+    /// example, weights {5,0,3} with value 7: index 0 fails (5 &lt;= 7), value becomes 2, index 1
+    /// is skipped for being 0, and index 2 is picked (3 &gt; 2). When nothing is picked it recurses
     /// and rolls again.
     /// </summary>
     public int GetRandomItemIndex()
@@ -720,7 +719,7 @@ public class StoreManager : GameAssets
 
         for (int i = 0; i < itemWeights.Count; i++)
         {
-            if (itemWeights[i] >= value && itemWeights[i] > 0)
+            if (itemWeights[i] > value && itemWeights[i] > 0)
             {
                 return i;
             }
@@ -763,13 +762,15 @@ public class StoreManager : GameAssets
                     itemWeights.Add(item.weight);
                 }
             }
+            // Buying and the upgrade limit change the weights, so the total is summed again.
+            isInitialized = false;
 
             int tries = 1000;
 
             HashSet<int> itemIndexes = new HashSet<int>();
-            // Collects distinct indexes. Only the first three are used. Rolling stops after 1000
-            // tries if too few types still have weight.
-            while (itemIndexes.Count < 4)
+            // Collects three distinct indexes. Rolling stops after 1000 tries if too few types
+            // still have weight.
+            while (itemIndexes.Count < 3)
             {
                 int index = GetRandomItemIndex();
 
@@ -785,7 +786,7 @@ public class StoreManager : GameAssets
 
             for (int i = 0; i < 3; i++)
             {
-                // HashSet enumeration order decides which three indexes are used.
+                // HashSet enumeration order decides which slot each index takes.
                 int[] items = itemIndexes.ToArray();
                 storeItemTypes[i] = GetUpgradeTypebyIndex(items[i]);
             }

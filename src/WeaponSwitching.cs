@@ -101,7 +101,7 @@ public class WeaponSwitching : GameAssets
 
     private void CheckIconWidth()
     {
-        // Positions are rebuilt only when the width changes, and the icons snap to their base
+        // Positions are rebuilt only when the width changes, and the icons snap to their current
         // slots.
         if (iconWidth != weaponSlots[0].rectTransform.rect.width)
         {
@@ -111,8 +111,8 @@ public class WeaponSwitching : GameAssets
             slotPositions[1] = Vector2.right * iconWidth;
             slotPositions[2] = Vector2.right * -iconWidth;
 
-            weaponSlots[0].rectTransform.anchoredPosition = slotPositions[0];
-            weaponSlots[1].rectTransform.anchoredPosition = slotPositions[1];
+            weaponSlots[0].rectTransform.anchoredPosition = slotPositions[activeSlot[0]];
+            weaponSlots[1].rectTransform.anchoredPosition = slotPositions[activeSlot[1]];
         }
     }
 

@@ -104,6 +104,12 @@ public class BoxItemTests
         Assert.False(((GameObject)Inspector.Get(Object.FindObjectOfType<LoadingHallway>(), "inDoor")).activeSelf);
         Assert.Equal("KEY FOUND! GO TO THE EXIT", Hud("itemmessage"));
         Assert.True(Shown("itempop"));
+        // A pick-up while the pop-up fades out shows the new one in full.
+        Play.Do("wait 3.3");
+        ItemPop.Instance.SetItemPop(ItemType.Time, Color.green);
+        Play.Do("wait 0.5");
+        Assert.True(Shown("itempop"));
+        Assert.Equal("EXTRA TIME!", Hud("itemmessage"));
         Assert.True(Play.Until(() => !Shown("itempop"), 5f));
         Assert.Equal("", Hud("itemmessage"));
     }
@@ -179,6 +185,17 @@ public class BoxItemTests
         Assert.InRange(rolls.Count(t => t == ItemType.SuperCash), 1, 40);
         Assert.Equal(1000, items.GenerateCashDropValue(6));
         Assert.Equal(2500, items.GenerateCashDropValue(7));
+        // From a reset, as a restart does: cash rolled after a one-drop table takes its own weights and total.
+        var tables = (ItemManager.DropList[])Inspector.Get(items, "dropTables");
+        tables[(int)DropTable.Easy].list = new() { new ItemManager.Drop { rarity = Rarity.Legendary, type = ItemType.SuperCash } };
+        items.Reset();
+        var cash = Enumerable.Range(0, 900).Select(_ =>
+        {
+            Assert.Equal(ItemType.SuperCash, items.GenerateRandomItemTypeFromTable(DropTable.Easy));
+            return items.GenerateCashDropValue();
+        }).ToList();
+        Assert.True(cash.Count(c => c == 10) > cash.Count(c => c == 25));
+        Assert.Contains(cash, c => c >= 250);
     }
 
     [Fact]

@@ -169,6 +169,13 @@ public class SettingsPauseAudioTests
         Assert.All(first, s => Assert.False(s.isPlaying));
         Assert.True(Pool[8].isPlaying);
         Assert.Equal(1, Pool.Count(s => s.clip != null && s.clip.name == "boxHit"));
+        // With every source busy and no growth allowed, a sound or countdown line is skipped.
+        PoolManager.Instance.expandPools = false;
+        for (int i = 0; i < 5; i++) Audio.PlaySoundFX(i < 4 ? SFXType.Reload : SFXType.BlasterShot);
+        Assert.DoesNotContain(Pool, s => s.clip == null);
+        Audio.PlaySoundFX(SFXType.BlasterShot);
+        Audio.PlayCountDownSFX(0);
+        Assert.Equal(9, Pool.Count);
     }
 
     [Fact]

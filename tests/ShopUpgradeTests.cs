@@ -40,7 +40,7 @@ public class ShopUpgradeTests
     [Fact]
     public void TheShopShowsThreeUpgradesAndBuySellsTheOneStoodAt()
     {
-        Play.StartRound(seed: 3);
+        Play.StartRound(seed: 20);
         Assert.Equal(3, Store.storeItemTypes.Distinct().Count());
         for (int i = 0; i < 3; i++)
             Assert.Contains(PoolManager.Instance.storePools[(int)Store.storeItemTypes[i]].value.pool.Cast<Transform>(),
@@ -224,7 +224,7 @@ public class ShopUpgradeTests
     [Fact]
     public void InstagibComboKingAndBaseballsHitWithTheBat()
     {
-        Play.StartRound(seed: 3);
+        Play.StartRound(seed: 6);
         Play.Do("press SwitchWeapon\nwait 0.5");
         Level(U.Instagib, 3);
         Upgrades.AddUpgrade(U.ComboKing);
