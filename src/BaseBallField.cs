@@ -122,11 +122,10 @@ public class BaseBallField : GameAssets
             {
                 //are spaced according to their index.
                 float angle = i * angleStep;
-                // Each ball sits on a smaller ring as its index grows: with radius 10, ball 0 is
-                // at 10, ball 1 at 5, ball 2 at about 3.3.
-                float x = transform.position.x + ((playerRadius / (i + 1)) * Mathf.Cos(angle * Mathf.Deg2Rad)); // X position
+                // Every ball sits on the same ring, playerRadius from the player.
+                float x = transform.position.x + (playerRadius * Mathf.Cos(angle * Mathf.Deg2Rad)); // X position
                 float y = transform.position.y;   // Y position (same for all balls)
-                float z = transform.position.z + ((playerRadius / (i + 1)) * Mathf.Sin(angle * Mathf.Deg2Rad)); // Z position
+                float z = transform.position.z + (playerRadius * Mathf.Sin(angle * Mathf.Deg2Rad)); // Z position
                 balls[i].transform.position = new Vector3(x, y, z);
             }
         }
@@ -159,10 +158,9 @@ public class BaseBallField : GameAssets
 
     private int BallsActive => ActiveBalls();
     /// <summary>
-    /// Integer division: with 3 balls the step is 120 degrees, with 7 it is 51 rather than about
-    /// 51.4.
+    /// With 3 balls the step is 120 degrees, with 7 it is about 51.4.
     /// </summary>
-    private float angleStep => 360 / BallsActive;
+    private float angleStep => 360f / BallsActive;
     private bool MeleeWeaponActive => _meleeWeapon.IsEquipped;
     /// <summary>
     /// Radius grows with the player's clamped speed and the upgrade level, so it is 0 at level 0.

@@ -25,11 +25,11 @@ public class BatBox : Box
     }
 
     /// <summary>
-    /// Replaces the base Update, so the broken-box lifetime countdown never runs and a broken bat
-    /// box is never repooled by the timer.
+    /// Runs the base Update, so a broken bat box is repooled by the lifetime countdown.
     /// </summary>
     protected override void Update() 
     {
+        base.Update();
         if(activated)
         {
             Rb.AddForce(Vector3.up * -9.81f, ForceMode.Acceleration);

@@ -81,7 +81,8 @@ public class ChainLightning : GameAssets
         // Waits one frame so the new position is used for the first overlap query.
         yield return null;
 
-        float sphereRadius = (_radius) * _scale;
+        // The hop search reaches as far as the collider, which the spawner's range widens.
+        float sphereRadius = (Col.radius) * _scale;
 
         for (var i = 0; i < _bounces; i++)
         {

@@ -58,6 +58,9 @@ public class ChainLightningBatSpawner : GameAssets
 
     private void Update()
     {
+        // The cooldown ticks down every frame, so it lasts a fixed time.
+        _currentCooldownRemaining -= deltaTime;
+
         if(batCollider == null)
         {
             return;
@@ -77,9 +80,6 @@ public class ChainLightningBatSpawner : GameAssets
     {
         if(_currentCooldownRemaining > 0)
         {
-            // The cooldown only ticks down on trigger entries, not every frame, so it lasts for
-            // some number of contacts rather than a fixed time.
-            _currentCooldownRemaining -= deltaTime;
             return;
         }
 

@@ -12,11 +12,15 @@ public class ChainLightningSpawner : GameAssets
         _currentCooldownRemaining = 0;
     }
 
+    private void Update()
+    {
+        _currentCooldownRemaining -= deltaTime;
+    }
+
     private void OnTriggerEnter(Collider other) 
     {
         if(_currentCooldownRemaining > 0)
         {
-            _currentCooldownRemaining -= deltaTime;
             return;
         }
 

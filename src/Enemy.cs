@@ -67,6 +67,7 @@ public class Enemy : GameAssets, IAttackable, IPoolable
     /// GrowIndex 0, even though that leaves the size unchanged.
     /// </summary>
     private int currentGrowIndex = -1; // Current growth index
+    private float currentTravelDistance; // Distance to travel before turning
 
     private void Start()
     {
@@ -103,8 +104,8 @@ public class Enemy : GameAssets, IAttackable, IPoolable
     }
 
     /// <summary>
-    /// Restores a pooled enemy to a fresh state. The bump timer, wait state and isPlayerFound are
-    /// not reset here, so a hunter that found the player in a previous life still reports it found.
+    /// Restores a pooled enemy to a fresh state, so nothing a previous life found, waited for or
+    /// fired carries over.
     /// </summary>
     private void Reset()
     {
@@ -116,11 +117,18 @@ public class Enemy : GameAssets, IAttackable, IPoolable
         IsDamaged = false; // Reset the damaged flag
         IsEating = false; // Reset the eating flag
         IsDead = false; // Reset the dead flag
+        IsBumped = false; // Reset the bumped flag
+        IsWaiting = false; // Reset the waiting flag
+        IsJumping = false; // Reset the jumping flag
+        IsShooting = false; // Reset the shooting flag
+        IsBombing = false; // Reset the bombing flag
+        isPlayerFound = false; // Reset the player found flag
 
         animator.Rebind(); // Rebind the animator component
 
         damageTimer = 1f; // Reset the damage timer
         eatTimer = 1f; // Reset the eating timer
+        bumpTimer = 1f; // Reset the bump timer
 
         // GrowIndex is 0 and currentGrowIndex is -1, so they differ and OnGrow restores the size
         // on the next frame.
@@ -193,10 +201,9 @@ public class Enemy : GameAssets, IAttackable, IPoolable
 
     private void OnControllerColliderHit(ControllerColliderHit hit)
     {
-        // Decides whether the contact point counts as landing. For an upside-down enemy it
-        // compares against the bottom of the bounds, and otherwise against the top plus one unit,
-        // so in that case almost any contact ends the jump.
-        var normal = enemyTypeData.upsideDown ? hit.point.y < CC.bounds.min.y + 1f : hit.point.y < CC.bounds.max.y + 1f;
+        // Decides whether the contact point counts as landing: within one unit of the bottom of the
+        // bounds, or of the top for an upside-down enemy.
+        var normal = enemyTypeData.upsideDown ? hit.point.y > CC.bounds.max.y - 1f : hit.point.y < CC.bounds.min.y + 1f;
 
         if (IsJumping && normal)
         {
@@ -315,9 +322,8 @@ public class Enemy : GameAssets, IAttackable, IPoolable
     /// </summary>
     private void OnMove()
     {
-        // TravelDistance returns a fresh random value on each read when randomizeDistance is set,
-        // so this threshold changes every frame.
-        var distanceTraveled = DistanceFromPrevPosition > TravelDistance; // Check if the enemy has traveled the specified distance since the last position update
+        // The threshold is rolled from TravelDistance once per heading, in ChangeDirection.
+        var distanceTraveled = DistanceFromPrevPosition > currentTravelDistance; // Check if the enemy has traveled the specified distance since the last position update
 
         if (!IsWaiting) // If the enemy is not waiting
         {
@@ -503,9 +509,9 @@ public class Enemy : GameAssets, IAttackable, IPoolable
         // so they fall upward.
         enemySettings.moveDirection.y -= IsGrounded ? 0f : enemyTypeData.upsideDown ? -gravityForce : gravityForce; // Set the vertical movement direction
 
-        // Grounded is decided only by the Below flag from this Move. For an upside-down enemy
-        // landing on a ceiling, Above would be reported instead.
-        IsGrounded = (CC.Move(MoveDirection * deltaTime) & CollisionFlags.Below) != 0; // Move the enemy and check if it is grounded
+        // Grounded is decided by the Below flag from this Move, or by Above for an upside-down
+        // enemy, whose ground is the ceiling.
+        IsGrounded = (CC.Move(MoveDirection * deltaTime) & (enemyTypeData.upsideDown ? CollisionFlags.Above : CollisionFlags.Below)) != 0; // Move the enemy and check if it is grounded
     }
 
     private void OnDamage()
@@ -792,7 +798,7 @@ public class Enemy : GameAssets, IAttackable, IPoolable
 
                 var lerpColor = Color.Lerp(baseColor, color, t); // Lerp between the original color and the target color using t
 
-                // This writes _BaseColor, while SetOriginalEnemyColors writes _Color.
+                // This writes _BaseColor, which SetOriginalEnemyColors restores.
                 enemyRends[i].materials[j].SetColor("_BaseColor", lerpColor); // Set the new color for the enemy material
             }
         }
@@ -855,13 +861,19 @@ public class Enemy : GameAssets, IAttackable, IPoolable
                         break;
                 }
 
-                enemyRends[i].materials[j].SetColor("_Color", originalColor); // Set the original color back to the material
+                enemyRends[i].materials[j].SetColor("_BaseColor", originalColor); // Set the original color back to the material
             }
         }
     }
 
     private void DropItem()
     {
+        if (assignedItem != ItemType.None)
+        {
+            GenerateItem(); // Drop the item assigned through AssignNewItem
+            return;
+        }
+
         if (enemyTypeData.dropRandomPowerItem == false) // Check if not dropping the random power item
         {
             if (enemyTypeData.dropItemType == ItemType.None)
@@ -963,6 +975,8 @@ public class Enemy : GameAssets, IAttackable, IPoolable
 
     public void ChangeDirection(bool targetBox = false)
     {
+        currentTravelDistance = TravelDistance; // Roll the distance to travel on the new heading
+
         // Check if the targetBox is set to true and the boxObject is not null
         if (targetBox && boxObject)
         {

@@ -839,6 +839,7 @@ public class LevelGenerator : GameAssets
     {
         // Only formations whose _minLevel.._maxLevel range contains the current room number are
         // eligible to be picked by PlacePallet.
+        _allowedPallets.Clear();
         for (int i = 0; i < _allBoxFormations.Length; i++)
         {
             if (_currentLevelToShowPlayer >= _allBoxFormations[i]._minLevel && _currentLevelToShowPlayer <= _allBoxFormations[i]._maxLevel)
@@ -984,7 +985,7 @@ public class LevelGenerator : GameAssets
 
     private IEnumerator PlaceItemsInBoxes(Level lv)
     {
-        int rand = Random.Range(0, lv.allBoxesInLevel.Count - 1);
+        int rand = Random.Range(0, lv.allBoxesInLevel.Count);
         lv.allBoxesInLevel[rand].AssignNewItem(ItemType.Key);
 
         _isItemsPopulated = true;

@@ -78,8 +78,8 @@ public class SpinningBlade : GameAssets, IPoolable
         else
             impact = Vector3.SlerpUnclamped(impact, Vector3.zero, deltaTime * force);
 
-        // Downward speed keeps building while airborne and is never reset when the blade lands.
-        moveDirection.y -= grounded ? 0f : deltaTime * gravity;
+        // Downward speed builds while airborne and is reset when the blade lands.
+        moveDirection.y = grounded ? 0f : moveDirection.y - deltaTime * gravity;
 
         grounded = (characterController.Move(moveDirection * deltaTime) & CollisionFlags.Below) != 0;
     }

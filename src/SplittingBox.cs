@@ -19,9 +19,9 @@ public class SplittingBox : Box
 
         if (boxHealth > 0)
         {
-            // Range(0, 100) gives 0 to 99, so the split happens when the roll is at most
-            // percentChanceToSplit, about (percent+1)% of hits.
-            if(Random.Range(0, 100) > percentChanceToSplit)
+            // Range(0, 100) gives 0 to 99, so the split happens when the roll is below
+            // percentChanceToSplit, percent% of hits.
+            if(Random.Range(0, 100) >= percentChanceToSplit)
             {
                 return;
             }

@@ -165,8 +165,9 @@ public class StickyGrenade : GameAssets, IPoolable
 
     public void OnReturnToPoolHandler()
     {
-        // Unlike Bullet, the grenade does not detach from the pooled target here; that happens
-        // only through RemoveTarget.
+        // The grenade detaches from its pooled target first, so the target's later recycling
+        // cannot reach the reused grenade.
+        RemoveTarget();
         OnReturnedToPool?.Invoke();
         _poolManager.ReparentBulletIntoPool(gameObject, BulletType.StickyBomb, false);
     }

@@ -36,4 +36,10 @@ public class LineRendererScroller : MonoBehaviour
             lineMaterial.SetTextureOffset("_MainTex", new Vector2(offset, 0));
         }
     }
+
+    void OnDestroy()
+    {
+        // The instance made by reading .material goes with this renderer.
+        Destroy(lineMaterial);
+    }
 }

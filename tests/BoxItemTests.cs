@@ -79,6 +79,8 @@ public class BoxItemTests
         bat.OnAttackedHandler(1);
         Play.Do("wait 1.5");
         Assert.Equal(1f, bat.transform.position.y, 1);
+        bat.OnAttackedHandler(99);
+        Assert.True(Play.Until(() => !bat.gameObject.activeSelf, 3.5f)); // repooled after its lifetime
 
         Stats.SetTimerPause(true);
         float health = green.boxHealth;

@@ -157,6 +157,19 @@ public class EnemyMobileTests
         Assert.True(black.enemySettings.isWaiting);
         Assert.True(Play.Until(() => Heading(gold) != heading, 4f));
         Assert.False(gold.enemySettings.isWaiting);
+
+        // Upside down, an idler falls up and rests against the ceiling above it.
+        var hanging = PoolManager.Instance.GetPooledEnemyByType(EnemyType.Blue).GetComponent<Enemy>();
+        hanging.enemyTypeData = Object.Instantiate(hanging.enemyTypeData);
+        hanging.enemyTypeData.upsideDown = true;
+        hanging.transform.position = new Vector3(30, 1, 30);
+        hanging.gameObject.SetActive(true);
+        var ceiling = new GameObject("ceiling").AddComponent<BoxCollider>();
+        ceiling.size = new Vector3(4, 1, 4);
+        ceiling.transform.position = new Vector3(30, 3.5f, 30);
+        Engine.Run(1f);
+        Assert.True(hanging.enemySettings.isGrounded);
+        Assert.Equal(0f, hanging.enemySettings.fallIncrease);
     }
 
     [Fact]
@@ -177,6 +190,19 @@ public class EnemyMobileTests
         Engine.Step();
         Assert.True(a.IsBumped && b.IsBumped);
         Assert.True(a.Receiver.impact.x < 0 && b.Receiver.impact.x > 0);
+
+        // Handed out again after a life cut short mid bump and hit flash, as a room's removal does.
+        a.OnAttackedHandler(1f);
+        Engine.Step();
+        a.OnReturnToPoolHandler();
+        a.gameObject.SetActive(true);
+        Material body = ((Renderer[])Inspector.Get(a, "enemyRends"))[0].materials[0];
+        Assert.Equal(body.color, body.GetColor("_BaseColor"));
+        Assert.False(a.IsBumped);
+        // A dying enemy drops the item it was given.
+        b.AssignNewItem(ItemType.Multiplier);
+        b.OnAttackedHandler(99f);
+        Assert.Single(Drops(ItemType.Multiplier, b));
     }
 
     [Fact]

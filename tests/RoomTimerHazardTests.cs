@@ -109,6 +109,8 @@ public class RoomTimerHazardTests
             int n = (int)Inspector.Get(Gen, "_currentLevelToShowPlayer");
             Assert.InRange(lv.width, (int)(4 + (n - 1) * 0.25f), (int)(7 + (n - 1) * 0.5f) - 1); // sized before n was counted
             var allowed = formations.Where(f => f._minLevel <= n && n <= f._maxLevel).SelectMany(f => f._boxes).Select(b => b._boxType);
+            Assert.Equal(Enumerable.Range(0, formations.Length).Where(i => formations[i]._minLevel <= n && n <= formations[i]._maxLevel),
+                (List<int>)Inspector.Get(Gen, "_allowedPallets")); // this room's formations, each once
             Assert.All(lv.GetComponentsInChildren<Box>(), b => Assert.Contains(b.BoxType, allowed));
             Assert.Single(lv.GetComponentsInChildren<Box>(), IsKey);
             if (n < 3) Assert.DoesNotContain(lv.GetComponentsInChildren<LevelObject>(), o => (LevelObjectType)Inspector.Get(o, "_levelObjectType") == LevelObjectType.Bridge);
@@ -229,6 +231,19 @@ public class RoomTimerHazardTests
         Assert.NotEqual(new Vector3(0, 0.6f, 0), Camera.main.transform.localPosition); // screen shake
         Play.Do("wait 1");
         Assert.False(bomb.activeSelf);
+
+        // A grenade back in its pool before its target is reused free of that target.
+        Box first = Spawn(PoolManager.Instance.GetPooledBoxByType(BoxType.Metal), at + new Vector3(20, 0, 0)).GetComponent<Box>();
+        Box second = Spawn(PoolManager.Instance.GetPooledBoxByType(BoxType.Metal), at + new Vector3(20, 0, 10)).GetComponent<Box>();
+        var stuck = Spawn(PoolManager.Instance.GetPooledBulletByType(BulletType.StickyBomb), first.transform.position)
+            .GetComponent<StickyGrenade>();
+        stuck.SetTarget(first.transform); // as a player bullet's hit does
+        Play.Do("wait 3.1");
+        Assert.False(stuck.gameObject.activeSelf);
+        stuck.gameObject.SetActive(true); // handed out again, onto the second box
+        stuck.SetTarget(second.transform);
+        first.OnReturnToPoolHandler();
+        Assert.Same(second.transform, stuck.transform.parent);
 
         Play.Teleport(new Vector3(-30, 1, 30)); // off the room's floor
         Assert.True(Play.Until(() => Vector3.Distance(Player.position, new Vector3(5, 1, 5)) < 2.5f, 3));

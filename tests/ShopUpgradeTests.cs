@@ -217,8 +217,15 @@ public class ShopUpgradeTests
         {
             Play.Do("press Action");
             Assert.Equal(i == 3, bat.GetCurrentAnimatorStateInfo(0).IsName("BatDoubleStrike"));
-            Play.Do("wait 0.7");
+            if (i < 3) Play.Do("wait 0.7");
         }
+        // The energized bat throws lightning again at a box it touches past the cooldown.
+        Play.Do("wait 0.3");
+        int Bolts() => PoolManager.Instance.bulletPools[(int)BulletType.ChainLightning].value.pool.Cast<Transform>().Count(t => t.gameObject.activeSelf);
+        int bolts = Bolts();
+        BoxAhead(BoxType.Metal, 4.5f);
+        Play.Do("wait 0.05");
+        Assert.Equal(bolts + 1, Bolts());
     }
 
     [Fact]
@@ -242,6 +249,13 @@ public class ShopUpgradeTests
         Assert.True(Play.Until(() => target.boxHealth < 8f, 2f));
         Assert.Equal(8f - 1f, target.boxHealth);
         Assert.Equal(7.5f, Vector3.Distance(BaseBallField.Instance.balls[0].transform.position, BaseBallField.Instance.transform.position), 2);
+        // A second ball shares the first one's ring.
+        Upgrades.AddUpgrade(U.Baseballs);
+        Play.Do("wait 0.1");
+        GameObject[] balls = BaseBallField.Instance.balls;
+        Assert.True(balls[1].activeSelf);
+        Assert.Equal(Vector3.Distance(balls[0].transform.position, BaseBallField.Instance.transform.position),
+            Vector3.Distance(balls[1].transform.position, BaseBallField.Instance.transform.position), 2);
     }
 
     static Transform ActiveBullet(BulletType type) =>
@@ -290,5 +304,15 @@ public class ShopUpgradeTests
         // The grenade goes off half a second after it sticks, for 2 at level 1.
         Play.Do("wait 0.2");
         Assert.Equal(health - 2f, box.boxHealth);
+
+        // Lightning leaps again from a shot that nears a second box half a second after the first.
+        box.gameObject.SetActive(false);
+        Vector3 side = PlayerMovement.Instance.transform.right * 3.5f;
+        Box first = BoxAhead(BoxType.Metal, 3f), second = BoxAhead(BoxType.Metal, 28f);
+        first.transform.position += side;
+        second.transform.position += side;
+        Play.Do("press Action\nwait 1");
+        Assert.True(first.boxHealth < 8f);
+        Assert.True(second.boxHealth < 8f);
     }
 }
