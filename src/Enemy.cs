@@ -203,9 +203,9 @@ public class Enemy : GameAssets, IAttackable, IPoolable
     {
         // Decides whether the contact point counts as landing: within one unit of the bottom of the
         // bounds, or of the top for an upside-down enemy.
-        var normal = enemyTypeData.upsideDown ? hit.point.y > CC.bounds.max.y - 1f : hit.point.y < CC.bounds.min.y + 1f;
+        var hitGround = enemyTypeData.upsideDown ? hit.point.y > CC.bounds.max.y - 1f : hit.point.y < CC.bounds.min.y + 1f;
 
-        if (IsJumping && normal)
+        if (IsJumping && hitGround)
         {
             IsJumping = false; // Stop the enemy from jumping if it hits the ground
 

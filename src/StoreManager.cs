@@ -212,7 +212,6 @@ public class StoreManager : GameAssets
         // Capped means equal to the cap. AddUpgrade clamps levels, so a level never passes
         // levelCap.
         bool isCapped = currentItemLevel == levelCap;
-        UpgradeType type = upgradeType;
 
         int increase =
             storeData[windowIndex].increase;
@@ -220,13 +219,13 @@ public class StoreManager : GameAssets
         // Types above 11 grow linearly. For example, price[0] = 100 and increase = 50 at level 2
         // gives 200. Other types read price[level], so their price array needs levelCap + 1
         // entries.
-        int price = (int)type > 11 ?
+        int price = (int)upgradeType > 11 ?
             storeData[windowIndex].price[0] + (increase * currentItemLevel)
             : storeData[windowIndex].price[currentItemLevel];
 
         // Armor always shows its base price, since buying it sets the level straight to 3 instead
         // of adding one.
-        if (type == UpgradeType.Armor)
+        if (upgradeType == UpgradeType.Armor)
         {
             price = storeData[windowIndex].price[0];
         }
@@ -305,12 +304,11 @@ public class StoreManager : GameAssets
             storeData[windowIndex].increase;
 
         UpgradeType upgradeType = storeItemTypes[windowIndex];
-        UpgradeType type = upgradeType;
 
         int currentItemLevel =
             _upgradeManager.UpgradeLevel(upgradeType);
 
-        int price = (int)type > 11 ?
+        int price = (int)upgradeType > 11 ?
             storeData[windowIndex].price[0] + (increase * currentItemLevel)
             : storeData[windowIndex].price[currentItemLevel];
 
@@ -499,9 +497,9 @@ public class StoreManager : GameAssets
                 return;
             }
         }
-        int price1 = storeData[windowIndex].price[currentItemLevel];
+        int levelPrice = storeData[windowIndex].price[currentItemLevel];
 
-        if (_playerStats.statData.cash < price1 && !isReward)
+        if (_playerStats.statData.cash < levelPrice && !isReward)
         {
             _audioManager.PlaySoundFX
                 (SFXType.VO_Expensive, "SOUND", false,
@@ -514,7 +512,7 @@ public class StoreManager : GameAssets
 
         // Buying raises the type's weight by itemWeightIncrease, so owned upgrades come up more
         // often. Reaching the cap zeroes the weight so the type is no longer rolled.
-        int weightRemove =
+        int increasedWeight =
             (itemWeights[typeValue]
             + _gameManager.gameSettings.itemWeightIncrease);
 
@@ -522,7 +520,7 @@ public class StoreManager : GameAssets
             _upgradeManager.UpgradeLevel(upgradeType);
 
         itemWeights[typeValue] =
-            currentItemLevel >= levelCap ? 0 : weightRemove;
+            currentItemLevel >= levelCap ? 0 : increasedWeight;
 
         _audioManager.PlaySoundFX
             (SFXType.ItemPurchased, "SOUND", false,
@@ -532,7 +530,7 @@ public class StoreManager : GameAssets
         storeItemAnimations[windowIndex].LowerObject();
 
         if (!isReward)
-            _playerStats.RemovePlayerCash(price1);
+            _playerStats.RemovePlayerCash(levelPrice);
 
         _playerStats.SetFlashActive(Color.yellow);
 
