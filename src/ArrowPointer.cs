@@ -46,7 +46,7 @@ public class ArrowPointer : GameAssets
     /// <summary>
     /// Flag to control beep sound playback.
     /// </summary>
-    private bool playBeep;
+    private bool beepPlayed;
 
     [Header("Arrow Settings")]
 
@@ -117,16 +117,16 @@ public class ArrowPointer : GameAssets
             float lerpFactor = Mathf.PingPong(Time.time * 3f, 1f);
 
             // Play a beep sound effect when the lerpFactor is near its peak and it wasn't played yet
-            if (lerpFactor >= 0.9f && !playBeep)
+            if (lerpFactor >= 0.9f && !beepPlayed)
             {
                 // The flag makes the beep play once per pulse: PingPong at Time.time * 3 peaks
                 // every 2/3 s, so there is roughly one beep each 0.67 s.
                 _audioManager.PlaySoundFX(SFXType.ArrowBeep, "SOUND", false, 256, 0.25f, 1.25f);
-                playBeep = true;
+                beepPlayed = true;
             }
-            else if (lerpFactor < 0.9f && playBeep)
+            else if (lerpFactor < 0.9f && beepPlayed)
             {
-                playBeep = false;
+                beepPlayed = false;
             }
 
             // Arrow color and size animation

@@ -18,7 +18,6 @@ public class FindKeyAnimation : GameAssets
     public void FindKeyTextAnimation(int index = 1)
     {
         // Any index other than 1, including 0 or a negative value, hides the text.
-        bool enable = index == 1;
-        findKeyText.enabled = enable;
+        findKeyText.enabled = index == 1;
     }
 }

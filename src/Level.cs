@@ -66,8 +66,7 @@ public class Level : MonoBehaviour
     {
         // Door indices count floor pieces along X; the entrance sits half a piece in front of row
         // 0, e.g. index 2 with width 4 gives (8, 0, -2).
-        var newZPos = new Vector3(doorInIndex * floorPieceWidth, 0, -floorPieceWidth / 2);
-        return newZPos;
+        return new Vector3(doorInIndex * floorPieceWidth, 0, -floorPieceWidth / 2);
     }
 
     /// <summary>
@@ -78,8 +77,7 @@ public class Level : MonoBehaviour
     {
         // The exit sits half a piece beyond the last row, e.g. depth 5, index 1 and width 4 give
         // (4, 0, 18).
-        var newZPos = new Vector3(doorOutIndex * floorPieceWidth, 0, (depth-1) * floorPieceWidth + floorPieceWidth / 2);
-        return newZPos;
+        return new Vector3(doorOutIndex * floorPieceWidth, 0, (depth-1) * floorPieceWidth + floorPieceWidth / 2);
     }
 }
 

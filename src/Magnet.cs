@@ -36,8 +36,7 @@ public class Magnet : GameAssets {
     /// upgrading.
     /// </summary>
     public void UpdateTriggerRange() {
-        int MagnetLevel = _upgradeManager.MagnetLevel;
-        Col.radius = _gameManager.gameSettings.magnetsRangeBase * MagnetLevel;
+        Col.radius = _gameManager.gameSettings.magnetsRangeBase * _upgradeManager.MagnetLevel;
     }
     #endregion
 

@@ -62,14 +62,12 @@ public class WeaponBase : GameAssets {
 
     public void IncreaseActionSpeed() {
         // Adds maxActionSpeedBase / 10 times the level on each call, so repeated calls compound.
-        float actionSpeed = weapon.actionSpeed + (_gameManager.gameSettings.maxActionSpeedBase / 10f * _upgradeManager.ActionSpeedLevel);
-        weapon.actionSpeed = actionSpeed;
+        weapon.actionSpeed += _gameManager.gameSettings.maxActionSpeedBase / 10f * _upgradeManager.ActionSpeedLevel;
     }
 
     public void IncreaseMaxDamage() {
         // Divides by the level, so each upgrade adds less; level 0 divides by zero.
-        float maxDamage = (_gameManager.gameSettings.maxDamageBase / _upgradeManager.MaxDamageLevel);
-        _upgradeManager.maxDamage += maxDamage;
+        _upgradeManager.maxDamage += _gameManager.gameSettings.maxDamageBase / _upgradeManager.MaxDamageLevel;
     }
 
     /// <summary>
