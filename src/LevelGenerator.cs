@@ -565,7 +565,7 @@ public class LevelGenerator : GameAssets
                 GameObject bridgeObject = _poolManager.GetPooledLevelObjectByType(LevelObjectType.Bridge);
                 bridgeRoll = Random.Range(0, depth);
                 bridgeObject.transform.parent = lv.transform;
-                bridgeObject.transform.localScale = new Vector3(width * floorPieceWidth, 1, 10);
+                bridgeObject.transform.localScale = new Vector3(width * floorPieceWidth, 1, floorPieceWidth);
                 // The bridge spans the full room width at bridgeHeight, along a randomly chosen
                 // node row on z.
                 bridgeObject.transform.localPosition = new Vector3(((width * floorPieceWidth) / 2) - floorPieceWidthHalf, bridgeHeight, ((bridgeRoll) * floorPieceWidth));
@@ -615,7 +615,7 @@ public class LevelGenerator : GameAssets
             wall.SetActive(true);
             // Placement uses the count after subtracting, so this wall covers nodes currentWidth
             // to currentWidth + wallWidth - 1, centred on them.
-            wall.transform.localPosition = new Vector3((float)(-floorPieceWidth / 2), (float)(lv.height * floorPieceWidthHalf), (float)(currentWidth * floorPieceWidth) + (float)(floorPieceWidthHalf * wallWidth) - floorPieceWidthHalf);
+            wall.transform.localPosition = new Vector3(-floorPieceWidth / 2, lv.height * floorPieceWidthHalf, (currentWidth * floorPieceWidth) + (floorPieceWidthHalf * wallWidth) - floorPieceWidthHalf);
         }
     }
 
@@ -648,7 +648,7 @@ public class LevelGenerator : GameAssets
             wall.transform.parent = lv.transform;
             wall.transform.localEulerAngles = new Vector3(90, 0, 90);
             wall.SetActive(true);
-            wall.transform.localPosition = new Vector3((float)lv.width * floorPieceWidth - floorPieceWidth / 2, (float)lv.height * floorPieceWidth / 2, (float)(currentWidth * floorPieceWidth) + (float)(floorPieceWidthHalf * wallWidth) - floorPieceWidthHalf);
+            wall.transform.localPosition = new Vector3(lv.width * floorPieceWidth - floorPieceWidth / 2, lv.height * floorPieceWidth / 2, (currentWidth * floorPieceWidth) + (floorPieceWidthHalf * wallWidth) - floorPieceWidthHalf);
         }
     }
 
@@ -907,16 +907,16 @@ public class LevelGenerator : GameAssets
             }
 
             int rand = Random.Range(0, _unoccupiedNodes.Count);
-            Vector2 pos = _unoccupiedNodes[rand];
+            Vector2Int pos = _unoccupiedNodes[rand];
             if (placePalletRoutine != null)
             {
                 StopCoroutine(placePalletRoutine);
             }
-            placePalletRoutine = PlacePallet((int)pos.x, (int)pos.y, lv, 0);
+            placePalletRoutine = PlacePallet(pos.x, pos.y, lv, 0);
             StartCoroutine(placePalletRoutine);
             // The chosen node is marked occupied and removed from the candidates, so two pallets
             // never share a node.
-            lv.floorNodes[(int)pos.x, (int)pos.y]._occupied = true;
+            lv.floorNodes[pos.x, pos.y]._occupied = true;
             _unoccupiedNodes.RemoveAt(rand);
             yield return null;
         }

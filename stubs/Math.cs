@@ -51,7 +51,6 @@ namespace UnityEngine
         public static bool operator !=(Vector2Int a, Vector2Int b) => !(a == b);
         public static Vector2Int operator +(Vector2Int a, Vector2Int b) => new Vector2Int(a.x + b.x, a.y + b.y);
         public static Vector2Int operator -(Vector2Int a, Vector2Int b) => new Vector2Int(a.x - b.x, a.y - b.y);
-        public static implicit operator Vector2(Vector2Int v) => new Vector2(v.x, v.y);
         public bool Equals(Vector2Int o) => this == o;
         public override bool Equals(object o) => o is Vector2Int v && v == this;
         public override int GetHashCode() => x * 73856093 ^ y * 19349663;
