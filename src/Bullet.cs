@@ -167,10 +167,10 @@ public class Bullet : GameAssets, IPoolable {
     private void SpawnStickyGrenade(Transform target) {
         // Only player bullets spawn grenades, and not while the bat is equipped.
         if (bulletType == BulletType.PlayerBullet && _upgradeManager.StickyGrenadeActive && !_meleeWeapon.IsEquipped) {
-            StickyGrenade pooledParticlesToBullet = _poolManager.GetPooledBulletByType(BulletType.StickyBomb).GetComponent<StickyGrenade>();
-            pooledParticlesToBullet.transform.position = transform.position;
-            pooledParticlesToBullet.SetTarget(target);
-            pooledParticlesToBullet.gameObject.SetActive(true);
+            StickyGrenade stickyGrenade = _poolManager.GetPooledBulletByType(BulletType.StickyBomb).GetComponent<StickyGrenade>();
+            stickyGrenade.transform.position = transform.position;
+            stickyGrenade.SetTarget(target);
+            stickyGrenade.gameObject.SetActive(true);
         }
 
     }

@@ -106,21 +106,21 @@ public class GunWeapon : WeaponBase {
     /// </summary>
     public void ShootGhost() {
         _audioManager.PlaySoundFX(SFXType.BurstFireShot, "SOUND", false, 128);
-        GameObject go2 = _poolManager.GetPooledBulletByType(BulletType.GhostBullet);
+        GameObject ghostObj = _poolManager.GetPooledBulletByType(BulletType.GhostBullet);
 
-        if (!go2) {
+        if (!ghostObj) {
             return;
         }
 
         // Pooled rigidbodies keep old velocity, so it is cleared before reuse.
-        go2.GetComponent<Rigidbody>().velocity = Vector3.zero;
-        go2.transform.SetPositionAndRotation(oddEmitters[0].position, oddEmitters[0].rotation);
-        go2.SetActive(true);
+        ghostObj.GetComponent<Rigidbody>().velocity = Vector3.zero;
+        ghostObj.transform.SetPositionAndRotation(oddEmitters[0].position, oddEmitters[0].rotation);
+        ghostObj.SetActive(true);
 
-        if (go2.TryGetComponent(out Bullet bullet2)) {
-            bullet2.SetupBullet(bulletLifeTime);
-            bullet2.BulletForce = bulletForce;
-            bullet2.SetBulletForce(oddEmitters[0].transform.forward);
+        if (ghostObj.TryGetComponent(out Bullet ghostBullet)) {
+            ghostBullet.SetupBullet(bulletLifeTime);
+            ghostBullet.BulletForce = bulletForce;
+            ghostBullet.SetBulletForce(oddEmitters[0].transform.forward);
 
         }
     }

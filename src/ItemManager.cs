@@ -53,7 +53,7 @@ public class ItemManager : GameAssets
     {
         // A non-negative override picks the rarity directly and skips the weighted roll; indexes
         // above 7 map to None and yield zero cash.
-        Rarity rarity = (Rarity)(overrideIndex > -1 ? (int)GetRarityByIndex(overrideIndex) : -1);
+        Rarity rarity = overrideIndex > -1 ? GetRarityByIndex(overrideIndex) : Rarity.None;
         if (overrideIndex > -1)
         {
             return GenerateCashAmountByRarity(rarity);

@@ -79,8 +79,8 @@ public class MeleeWeapon : WeaponBase {
 
 
 
-            float modifier = InstagibDamage ? 9999f : MeleeDmg;
-            target.OnAttackedHandler(modifier);
+            float damage = InstagibDamage ? 9999f : MeleeDmg;
+            target.OnAttackedHandler(damage);
 
             // adds knockback
             if (collision.gameObject.TryGetComponent(out Enemy enemy)) {

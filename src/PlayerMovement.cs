@@ -218,7 +218,7 @@ public class PlayerMovement : GameAssets
     {
         get
         {
-            if (!(bool)cc)
+            if (!cc)
                 cc = GetComponent<CharacterController>();
             return cc;
         }
@@ -228,7 +228,7 @@ public class PlayerMovement : GameAssets
     {
         get
         {
-            if (!(bool)rb)
+            if (!rb)
                 rb = GetComponent<Rigidbody>();
             return rb;
         }

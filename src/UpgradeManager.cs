@@ -140,9 +140,7 @@ public class UpgradeManager : GameAssets
 
     public void ObtainAmmo()
     {
-        int newAmmo =
-            _gameManager.gameSettings.ammoClipBase + AmmoClipLevel;
-        ammo = newAmmo;
+        ammo = _gameManager.gameSettings.ammoClipBase + AmmoClipLevel;
     }
 
     void UpdateArmorUI()
@@ -235,7 +233,7 @@ public class UpgradeManager : GameAssets
         {
             powers[index].powerTimer -= deltaTime;
             powers[index].powerTimer = Mathf.Clamp(powers[index].powerTimer,
-                0f, (float)powers[index].duration);
+                0f, powers[index].duration);
 
             if (powers[index].powerTimer == 0f)
             {

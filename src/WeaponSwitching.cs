@@ -59,8 +59,7 @@ public class WeaponSwitching : GameAssets
         weaponSlots[0].rectTransform.anchoredPosition = slotPositions[0];
         weaponSlots[1].rectTransform.anchoredPosition = slotPositions[1];
 
-        Quaternion newRot = Quaternion.identity;
-        switchArrows.rectTransform.rotation = newRot;
+        switchArrows.rectTransform.rotation = Quaternion.identity;
 
         activeSlot[0] = 0;
         activeSlot[1] = 1;
@@ -172,8 +171,7 @@ public class WeaponSwitching : GameAssets
 
         if (switchArrows.rectTransform.rotation == targetRot)
         {
-            Quaternion newRot = Quaternion.identity;
-            switchArrows.rectTransform.rotation = newRot;
+            switchArrows.rectTransform.rotation = Quaternion.identity;
             swapWeapon = false;
         }
     }
