@@ -22,7 +22,7 @@ public class EnemySpawner : Box, IRoomEnterHandler, IAttackable
         if (enableDebug)
         {
             base.Start();
-            IRoomEnterHandler(LevelType.Standard);
+            OnRoomEntered(LevelType.Standard);
         }
     }
 
@@ -41,7 +41,7 @@ public class EnemySpawner : Box, IRoomEnterHandler, IAttackable
         
         // Paired with the unsubscribe in OnDisable so pooled spawners do not collect duplicate
         // handlers.
-        LevelGenerator.OnRoomEntered += IRoomEnterHandler;
+        LevelGenerator.OnRoomEntered += OnRoomEntered;
     }
 
     private void OnDisable()
@@ -54,7 +54,7 @@ public class EnemySpawner : Box, IRoomEnterHandler, IAttackable
         _currentWaitTime = 0;
         _isActivated = false;
         
-        LevelGenerator.OnRoomEntered -= IRoomEnterHandler;
+        LevelGenerator.OnRoomEntered -= OnRoomEntered;
     }
 
     protected override void Update()
@@ -111,7 +111,7 @@ public class EnemySpawner : Box, IRoomEnterHandler, IAttackable
         }
     }
 
-    public void IRoomEnterHandler(LevelType levelType)
+    public void OnRoomEntered(LevelType levelType)
     {
         _isActivated = true;
     }

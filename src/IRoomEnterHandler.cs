@@ -3,5 +3,5 @@ public interface IRoomEnterHandler
     /// <summary>
     /// Receives the entered room's LevelType, so handlers can tell Standard from Shop.
     /// </summary>
-    void IRoomEnterHandler(LevelType levelType);
+    void OnRoomEntered(LevelType levelType);
 }

@@ -19,12 +19,12 @@ public class LoadingHallway : GameAssets, IPoolable, IRoomEnterHandler
     /// </summary>
     private void OnEnable()
     {
-        LevelGenerator.OnRoomEntered += this.IRoomEnterHandler;
+        LevelGenerator.OnRoomEntered += this.OnRoomEntered;
         ResetDoors();
         }
     private void OnDisable()
     {
-        LevelGenerator.OnRoomEntered -= this.IRoomEnterHandler;
+        LevelGenerator.OnRoomEntered -= this.OnRoomEntered;
     }
 
     public void OpenInDoor() => inDoor.SetActive(false);
@@ -125,7 +125,7 @@ public class LoadingHallway : GameAssets, IPoolable, IRoomEnterHandler
     /// A hallway with no Level assigned returns itself to the pool on any room entry, whatever the
     /// level type.
     /// </summary>
-    public void IRoomEnterHandler(LevelType levelType)
+    public void OnRoomEntered(LevelType levelType)
     {
         if (this.lv == null)
         {
